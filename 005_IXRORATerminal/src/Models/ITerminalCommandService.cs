@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace IXRORA.Terminal.Models
+{
+    /// <summary>
+    /// Disposable, and holds the serial connection to one device.
+    /// </summary>
+    public interface ITerminalCommandService : IDisposable
+    {
+        bool IsDeviceConnected { get; }
+
+        Task OpenDeviceConnectionAsync(string portName, CancellationToken cancellationToken);
+
+        void CloseDeviceConnection();
+
+        Task ResetDeviceConnectionAsync(CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Takes the token source itself rather than a token, with retryCount bounding repeated
+        /// attempts.
+        /// </summary>
+        Task<IEnumerable<ITerminalDeviceParameter>> ProcessCommandAsync(ITerminalCommand command, int retryCount, CancellationTokenSource cts);
+    }
+}
