@@ -249,7 +249,9 @@ public class AuthenticationService : IAuthenticationService
         }
 
         StorageCreationProperties storageProperties =
-            new StorageCreationPropertiesBuilder(_b2cConfig.CacheFileName, GlobalConstants.AppDataDirectory).Build();
+            new StorageCreationPropertiesBuilder(_b2cConfig.CacheFileName, GlobalConstants.AppDataDirectory)
+                .WithLinuxUnprotectedFile()
+                .Build();
 
         // The cache file name comes from the stage configuration, so each stage keeps its own
         // cache file in the app data directory.

@@ -32,7 +32,7 @@ namespace IXRORA.Common
         private static Stream GetJsonConfigStream(Assembly assembly, string filePath)
         {
             var provider = new EmbeddedFileProvider(assembly);
-            var fileInfo = provider.GetFileInfo(filePath);
+            var fileInfo = provider.GetFileInfo(filePath.Replace('\\', '/'));
             if (!fileInfo.Exists)
             {
                 throw new InvalidDataException($"Configuration file '{assembly.FullName}.{filePath}' does not exist!");

@@ -13,5 +13,5 @@ public interface IApiParameterCollection
     /// <summary>
     /// Returns Api Parameter by Body
     /// </summary>
-    ApiParameter GetApiParameter(string apiBody);
+    ApiParameter? GetApiParameter(string apiBody);
 }

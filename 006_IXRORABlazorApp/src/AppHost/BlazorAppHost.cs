@@ -58,7 +58,13 @@ internal static class BlazorAppHost
 		// A factory rather than a scoped context, because a scope lasts as long as the view does;
 		// each operation creates its own short-lived AppDbContext.
 		services.AddDbContextFactory<AppDbContext>();
-		services.AddScoped<IProjectService, ProjectService>();
+		// Initialize counts the queued reports; it needs the database that MauiProgram migrates.
+		services.AddScoped<IProjectService>(sp =>
+		{
+			var projectService = ActivatorUtilities.CreateInstance<ProjectService>(sp);
+			projectService.Initialize();
+			return projectService;
+		});
 		// One LocaleManager instance is shared by every component that receives this cascading
 		// value.
 		services.AddNotifyingCascadingValue(new LocaleManager(), false);

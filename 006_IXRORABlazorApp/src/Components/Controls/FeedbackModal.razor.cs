@@ -1,9 +1,5 @@
-using IXRORA.BlazorApp.Common.Options;
 using IXRORA.BlazorApp.Components.Shared;
-using IXRORA.BlazorApp.DependencyInjection;
 using IXRORA.BlazorApp.Services;
-using IXRORA.BlazorApp.Storage.Services;
-using IXRORA.Storage.Entities.Core;
 using IXRORA.Storage.Options;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,7 +1,6 @@
 namespace IXRORA.BlazorApp.Components.Controls;
 
 using IXRORA.BlazorApp.Components.Shared;
-using IXRORA.BlazorApp.Extensions;
 using IXRORA.BlazorApp.Models;
 using IXRORA.Common.Models;
 using IXRORA.DeviceClient;

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Blazicons.FontAwesome;
 using IXRORA.BlazorApp.Components.Shared;
-using IXRORA.BlazorApp.Resources;
 using IXRORA.Storage.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

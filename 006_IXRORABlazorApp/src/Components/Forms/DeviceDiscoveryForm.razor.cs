@@ -21,6 +21,7 @@ namespace IXRORA.BlazorApp.Components.Forms
     /// Connect page. It looks up the unit by the stored serial and opens servicing only for a
     /// supported product.
     /// </summary>
+    [Route("/connect")]
     public class DeviceDiscoveryForm : LocalizedComponentBase
     {
         private const string CssScope = "b-3ho2n9743t";

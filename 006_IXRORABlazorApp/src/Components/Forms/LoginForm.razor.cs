@@ -10,6 +10,7 @@ namespace IXRORA.BlazorApp.Components.Forms
     /// <summary>
     /// Login View
     /// </summary>
+    [Route("/")]
     [Route("/login")]
     public class LoginForm : LocalizedComponentBase
     {

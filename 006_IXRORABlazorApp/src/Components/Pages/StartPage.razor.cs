@@ -51,7 +51,7 @@ public class StartPage : LocalizedComponentBase, IDisposable
 
         await HandleReportQueue();
 
-        HandleToolUpdate();
+        await HandleToolUpdate();
 
         // Set even when the update was skipped or failed, so the version reflects whatever config
         // is loaded.
@@ -119,7 +119,7 @@ public class StartPage : LocalizedComponentBase, IDisposable
         IsLoadingFinished = true;
     }
 
-    private void HandleToolUpdate()
+    private async Task HandleToolUpdate()
     {
         var newAppVersion = ProductConfigService.LatestAvailableAppVersion;
         // Falls back to the current revision, so the modal is rendered even when no newer version
@@ -129,8 +129,9 @@ public class StartPage : LocalizedComponentBase, IDisposable
 
         if (!ApplicationState.IsToolUpdateChecked && NewAppVersion != null && ProductConfigService.IsUpdateAvailable(ApplicationState.AppRevision))
         {
-            // Relies on the reference captured during an earlier render; the StateHasChanged above
-            // queues that render.
+            // Yields so the render queued by StateHasChanged above creates the modal and captures
+            // its reference before Open.
+            await Task.Yield();
             UpdateModal!.Open();
         }
 
