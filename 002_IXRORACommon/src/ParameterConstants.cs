@@ -39,10 +39,10 @@ public static class ParameterConstants
 
     
     //Network
-    public const string NETWORKDUCO_RSSIN2M = "NetworkDuco.RssiN2M";
-    public const string NETWORKDUCO_RSSIN2H = "NetworkDuco.RssiN2H";
-    public const string NETWORKDUCO_HOPRF = "NetworkDuco.HopRf";
-    public const string NETWORKDUCO_COMM_ERR_CTR = "NetworkDuco.CommErrorCtr";
+    public const string NETWORKDUCO_RSSIN2M = "NetworkNornetix.RssiN2M";
+    public const string NETWORKDUCO_RSSIN2H = "NetworkNornetix.RssiN2H";
+    public const string NETWORKDUCO_HOPRF = "NetworkNornetix.HopRf";
+    public const string NETWORKDUCO_COMM_ERR_CTR = "NetworkNornetix.CommErrorCtr";
 
     public const string GENERAL_NETWORK_TYPE = "General.NetworkType";
 
@@ -56,7 +56,7 @@ public static class ParameterConstants
     /// Same string as NETWORKDUCO_COMM_ERR_CTR, so both constants address one parameter; changing
     /// one without the other splits them.
     /// </summary>
-    public const string GENERAL_COMM_ERR_COUNTER = "NetworkDuco.CommErrorCtr";
+    public const string GENERAL_COMM_ERR_COUNTER = "NetworkNornetix.CommErrorCtr";
 
     public const string GENERAL_PARENT_ID = "General.Parent";
     public const string GENERAL_ASSO_ID = "General.Asso";
@@ -160,11 +160,7 @@ public static class ParameterConstants
 
     public const string GENERAL_BOARD_SW_VERSION_BOX = "General.Board.SwVersionBox";
     public const string GENERAL_BOARD_PRODUCT_ID_BOX = "General.Board.ProductIdBox";
-    /// <summary>
-    /// The value ends in SerialDucoBox even though the constant name says SERIAL_BOX; the string is
-    /// what counts.
-    /// </summary>
-    public const string GENERAL_BOARD_SERIAL_BOX = "General.Board.SerialDucoBox";
+    public const string GENERAL_BOARD_SERIAL_BOX = "General.Board.SerialNornetixBox";
     public const string GENERAL_BOARD_BOX_SUBTYPE = "General.Board.BoxSubType";
     public const string GENERAL_BOARD_SERIAL_BOARD_BOX = "General.Board.SerialBoardBox";
     public const string GENERAL_BOARD_BOX_NAME = "General.Board.BoxName";

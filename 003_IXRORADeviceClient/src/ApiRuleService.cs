@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXRORA.Common.Models;
-using IXRORA.DeviceClient.LocalizationService.Models;
 using IXRORA.DeviceClient.Models;
 using IXRORA.Storage;
 using IXRORA.Storage.Options;

@@ -77,7 +77,7 @@ namespace IXRORA.DeviceClient
                 {
                     // The reboot is sent with CancellationToken.None, so the caller cannot abort
                     // it once it has started.
-                    await InvokeCommandAsync(ACTION, POST, _terminalCommandFactory.CreateCommand(TerminalCommandType.RebootBox), [], [], [], CancellationToken.None);
+                    await InvokeCommandAsync(ACTION, POST, _terminalCommandFactory.CreateCommand(TerminalCommandType.Reset), [], [], [], CancellationToken.None);
                     
                     // The short pause before the connection is reset gives the box time to take
                     // the reboot command; resetting at once could drop the command.
@@ -124,14 +124,14 @@ namespace IXRORA.DeviceClient
                     var value = $"{nodeAction.Payload}".Trim().Equals("true", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
 
                     await InvokeCommandAsync(ACTION_NODES, POST,
-                        _terminalCommandFactory.CreateCommand(TerminalCommandType.SetIdentify, [nodeId, value]), [], [], [], cancellationToken);
+                        _terminalCommandFactory.CreateCommand(TerminalCommandType.NodeShow, [nodeId, value]), [], [], [], cancellationToken);
                     break;
                 }
 
                 case "Reboot":
                 {
                     await InvokeCommandAsync(ACTION_NODES, POST,
-                        _terminalCommandFactory.CreateCommand(TerminalCommandType.RebootNode, [nodeId]), [], [], [], cancellationToken);
+                        _terminalCommandFactory.CreateCommand(TerminalCommandType.NodeReset, [nodeId]), [], [], [], cancellationToken);
                     break;
                 }
 
@@ -357,7 +357,7 @@ namespace IXRORA.DeviceClient
             var nodeSwVersion = nodeId == 1
                 ? $"{terminalParameters.GetParameterValue("General.Board.SwVersionBox")}"
                 : $"{terminalParameters.GetParameterValue("General.SwVersion")}";
-            return terminalParameters.MapToInfoNode(nodeId, _errorConversionService.ConvertErrorCodes(nodeSwVersion, errors), modules, parameters, strict: true);
+            return terminalParameters.MapToInfoNode(nodeId, _errorConversionService.ConvertErrorCodes(nodeSwVersion, errors), modules, parameters, ignoreNullValues: true);
         }
 
         public async Task<NodeInfo> GetNodeInfoAsync(int nodeId, IEnumerable<string>? modules = null, IEnumerable<string>? parameters = null, CancellationToken cancellationToken = default)
@@ -455,7 +455,7 @@ namespace IXRORA.DeviceClient
             }).ToList();
             
             var nodeSwVersion = nodeId == 1 ? $"{terminalParameters.GetParameterValue("General.Board.SwVersionBox")}" : $"{terminalParameters.GetParameterValue("General.SwVersion")}";
-            return terminalParameters.MapToInfoNode(nodeId, _errorConversionService.ConvertErrorCodes(nodeSwVersion, errors), modules, parameters, strict: true);
+            return terminalParameters.MapToInfoNode(nodeId, _errorConversionService.ConvertErrorCodes(nodeSwVersion, errors), modules, parameters, ignoreNullValues: true);
         }
 
         public async Task<NodeConfig> GetNodeConfigAsync(int nodeId, IEnumerable<string>? parameters = null, CancellationToken cancellationToken = default)
@@ -519,7 +519,7 @@ namespace IXRORA.DeviceClient
                 NetworkType = networkType
             }).ToList();
 
-            return terminalParameters.MapToConfigNode(nodeId, parameters, strict: true);
+            return terminalParameters.MapToConfigNode(nodeId, parameters, ignoreNullValues: true);
         }
 
         public async Task<SystemInfo> GetSystemInfoAsync(IEnumerable<string>? modules = null, IEnumerable<string>? subModules = null, IEnumerable<string>? parameters = null, CancellationToken cancellationToken = default)
@@ -539,7 +539,7 @@ namespace IXRORA.DeviceClient
             var ioParaGet = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.IoParaGet), modules, subModules, parameters, cancellationToken);
             var fanPerformget = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanPerformGet), modules, subModules, parameters, cancellationToken);
             var filterInfo = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FilterInfo), modules, subModules, parameters, cancellationToken);
-            var frostProtection = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FrostProt), modules, subModules, parameters, cancellationToken);
+            var frostProtection = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FreezeProtectInfo), modules, subModules, parameters, cancellationToken);
             var temperatureInfo = await GetTemperatureInfoCommandResult(INFO, GET, modules, subModules, parameters, cancellationToken);
             var fanInfo = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanInfo), modules, subModules, parameters, cancellationToken);
             var bypassInfo = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.BypassInfo), modules, subModules, parameters, cancellationToken);
@@ -639,7 +639,7 @@ namespace IXRORA.DeviceClient
                 BoxSubTypeName = BoxSubTypeName
             });
 
-            return terminalParameters.MapToSystemInfo(modules, subModules, parameters, boxName, BoxSubTypeName, boxSerial, errors, strict: true);
+            return terminalParameters.MapToSystemInfo(modules, subModules, parameters, boxName, BoxSubTypeName, boxSerial, errors, ignoreNullValues: true);
         }
 
         public async Task<SystemConfig> GetSystemConfigAsync(IEnumerable<string>? modules = null, IEnumerable<string>? subModules = null, IEnumerable<string>? parameters = null, CancellationToken cancellationToken = default)
@@ -653,15 +653,14 @@ namespace IXRORA.DeviceClient
             BoxSubTypeId = boardInfo.GetParameterValue<int?>("General.Board.BoxSubType");
             
             var fanParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanParaGet), modules, subModules, parameters, cancellationToken);
-            var centralHumCtrlParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.HumCtrlParaGet), modules, subModules, parameters, cancellationToken);
+            var centralHumCtrlParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.CentralHumCtrlParaGet), modules, subModules, parameters, cancellationToken);
             var fanCalib = await InvokeCommandAsync(CONFIG , GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanCalib), modules, subModules, parameters, cancellationToken);
             var ioParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.IoParaGet), modules, subModules, parameters, cancellationToken);
             var settingsParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.SettingsParaGet), modules, subModules, parameters, cancellationToken);
             var nightBoostParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.NightBoostParaGet), modules, subModules, parameters, cancellationToken);
             var modbusParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.ModbusParaGet), modules, subModules, parameters, cancellationToken);
             var fanCalibCfgParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanCalibCfgParaGet), modules, subModules, parameters, cancellationToken);
-            // HumConfigParaGet feeds the variable named for freeze protection.
-            var freezeProtectionParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.HumConfigParaGet), modules, subModules, parameters, cancellationToken);
+            var freezeProtectionParaGet = await InvokeCommandAsync(CONFIG, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FreezeProtectParaGet), modules, subModules, parameters, cancellationToken);
             
             var terminalParametersList = new List<ITerminalDeviceParameter>();
             // Filter out Valid parameter as a workaround, because firmware has bug that returns incorrect validity while calibration is correct
@@ -683,7 +682,7 @@ namespace IXRORA.DeviceClient
                 BoxSubTypeName = BoxSubTypeName
             });
             
-            return terminalParameters.MapToSystemConfig(modules, subModules, parameters, strict: true);
+            return terminalParameters.MapToSystemConfig(modules, subModules, parameters, ignoreNullValues: true);
         }
         
         public async Task<NodeConfig> UpdateNodeAsync(int nodeId, string parameterName, object parameterValue, CancellationToken cancellationToken = default)
@@ -764,7 +763,7 @@ namespace IXRORA.DeviceClient
             var isTronicCtrlBoard = BoxName == "IQDIN" && moduleName == "General" && subModuleName == "Modbus";
 
             var commandType = isTronicCtrlBoard
-                ? TerminalCommandType.TronicCtrlBoardModbusParaSet
+                ? TerminalCommandType.ModbusParaSet
                 : _terminalCommandFactory.GetSystemUpdateCommandType(moduleName, subModuleName, parameterName);
             var parameterConfig = _terminalCommandFactory.GetCommandParameterConfig(commandType, cmdId);
             
@@ -793,12 +792,13 @@ namespace IXRORA.DeviceClient
                     await InvokeCommandAsync(CONFIG, PATCH,
                         _terminalCommandFactory.CreateCommand(commandType,
                         [
+                            $"{parameterConfig?.Module}",
                             $"{parameterConfig?.Id}",
                             $"{parameterValue}"
                         ]), [moduleName], [subModuleName], [parameterName], cancellationToken);
                     break;
 
-                case TerminalCommandType.TronicCtrlBoardModbusParaSet:
+                case TerminalCommandType.ModbusParaSet:
                     // 255 is sent for a Modbus name not listed below.
                     var parameter = 255;
                     switch (cmdId)
@@ -894,6 +894,22 @@ namespace IXRORA.DeviceClient
         }
 
         /// <summary>
+        /// A command is sent only when the ApiConversion lists it for this path and method and it
+        /// reports at least one of the wanted modules, submodules and parameters (parameters by
+        /// name or full dotted name); an empty filter wants everything.
+        /// </summary>
+        public bool IsSupportedCommand(string path, string httpMethod, ITerminalCommand command,
+            IEnumerable<string> moduleNames, IEnumerable<string> subModuleNames, IEnumerable<string> parameterNames)
+        {
+            return _apiConversion.UrlMapping.TryGetValue(path, out var methods)
+                && methods.TryGetValue(httpMethod, out var commands)
+                && commands.Any(cmd => cmd.Command.Equals(command.CommandName))
+                && (!moduleNames.Any() || moduleNames.Any(command.IsSupportedModule))
+                && (!subModuleNames.Any() || subModuleNames.Any(command.IsSupportedSubModule))
+                && (!parameterNames.Any() || parameterNames.Any(name => command.IsSupportedParameter(name) || command.IsSupportedApiParameter(name)));
+        }
+
+        /// <summary>
         /// Check whether it is NodeAction or SystemAction
         /// </summary>
         public bool IsSupportedAction(string endpoint, string actionName)
@@ -905,7 +921,7 @@ namespace IXRORA.DeviceClient
         public async Task<IEnumerable<ITerminalDeviceParameter>> GetNodeInfoCommandResult(int nodeId, IEnumerable<string> moduleNames,
             IEnumerable<string> subModuleNames, IEnumerable<string> parameterNames, CancellationToken cancellationToken)
         {
-            return await InvokeCommandAsync(INFO_NODES, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.GetNodeInfo, [nodeId]),
+            return await InvokeCommandAsync(INFO_NODES, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.NodeInfo, [nodeId]),
                 moduleNames, subModuleNames, parameterNames, cancellationToken);
         }
 
@@ -963,14 +979,14 @@ namespace IXRORA.DeviceClient
         public async Task<IEnumerable<ITerminalDeviceParameter>> GetNetworkCommandResult(string endpoint, string httpMethod, IEnumerable<string> moduleNames, IEnumerable<string> subModuleNames, IEnumerable<string> parameterNames, CancellationToken cancellationToken)
         {
             var terminalParameters = await InvokeCommandAsync(endpoint, httpMethod,
-                _terminalCommandFactory.CreateCommand(TerminalCommandType.NetworkParaGet), moduleNames, subModuleNames, parameterNames, cancellationToken);
+                _terminalCommandFactory.CreateCommand(TerminalCommandType.Network), moduleNames, subModuleNames, parameterNames, cancellationToken);
             return SetVentilationStates(terminalParameters);
         }
 
         public async Task<IEnumerable<ITerminalDeviceParameter>> GetNetwSerialCommandResult(string endpoint, string httpMethod, IEnumerable<string> moduleNames, IEnumerable<string> subModuleNames, IEnumerable<string> parameterNames, CancellationToken cancellationToken)
         {
             return await InvokeCommandAsync(endpoint, httpMethod,
-                _terminalCommandFactory.CreateCommand(TerminalCommandType.NetwSerialParaGet), moduleNames, subModuleNames, parameterNames, cancellationToken);
+                _terminalCommandFactory.CreateCommand(TerminalCommandType.NetwSerial), moduleNames, subModuleNames, parameterNames, cancellationToken);
         }
         
         public async Task<IEnumerable<ITerminalDeviceParameter>> GetCommNlInfoCommandResult(string endpoint, string httpMethod, IEnumerable<string> moduleNames, IEnumerable<string> subModuleNames, IEnumerable<string> parameterNames, CancellationToken cancellationToken)
@@ -1000,7 +1016,7 @@ namespace IXRORA.DeviceClient
         public async Task<IEnumerable<ITerminalDeviceParameter>> GetTemperatureInfoCommandResult(string endpoint, string httpMethod, IEnumerable<string> moduleNames, IEnumerable<string> subModuleNames, IEnumerable<string> parameterNames, CancellationToken cancellationToken)
         {
             var result = await InvokeCommandAsync(endpoint, httpMethod,
-                _terminalCommandFactory.CreateCommand(TerminalCommandType.TempInfo), moduleNames, subModuleNames, parameterNames, cancellationToken);
+                _terminalCommandFactory.CreateCommand(TerminalCommandType.TemperatureInfo), moduleNames, subModuleNames, parameterNames, cancellationToken);
 
             // Temperatures in Celsius are multiplied by 10
             foreach (var deviceParameter in result)

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using IXRORA.DeviceClient.Models;
+using IXRORA.Storage;
 using IXRORA.Terminal;
 using IXRORA.Terminal.Commands;
 using IXRORA.Terminal.Factories;
@@ -19,6 +20,7 @@ namespace IXRORA.DeviceClient
         private readonly ILogger<ITerminalDeviceDiscoveryService> logger;
         private readonly ISerialPortFactory serialPortFactory;
         private readonly ITerminalCommandService terminalCommandService;
+        private readonly IProductConfigService productConfigService;
 
         private const int PORT_TIMEOUT_MS = 2000;
 
@@ -28,15 +30,21 @@ namespace IXRORA.DeviceClient
         /// <param name="logger"></param>
         /// <param name="serialPortFactory"></param>
         /// <param name="terminalCommandService"></param>
+        /// <param name="productConfigService"></param>
         public TerminalDeviceDiscoveryService(
             ILogger<ITerminalDeviceDiscoveryService> logger,
             ISerialPortFactory serialPortFactory,
-            ITerminalCommandService terminalCommandService)
+            ITerminalCommandService terminalCommandService,
+            IProductConfigService productConfigService)
         {
             this.logger = logger;
             this.serialPortFactory = serialPortFactory;
             this.terminalCommandService = terminalCommandService;
+            this.productConfigService = productConfigService;
         }
+
+        /// <inheritdoc />
+        public IEnumerable<string> ComPortWhiteList => productConfigService.ComPortWhiteList;
 
         [GeneratedRegex("^RS\\d{10}$")]
         private static partial Regex PatternRS();

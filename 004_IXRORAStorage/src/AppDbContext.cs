@@ -41,6 +41,7 @@ public class AppDbContext : DbContext
     /// </summary>
     public void ApplyMigrations()
     {
+        Directory.CreateDirectory(Path.GetDirectoryName(DbFilePath)!); // SQLite creates the file but not its folder
         if (Database.EnsureCreated()) // Create db if it doesn't exist
             Database.EnsureDeleted(); // Delete db immediately if it did not exist (needed for migration support)
         else if (!HasMigrationSupport()) // Check if the database has support for migrations

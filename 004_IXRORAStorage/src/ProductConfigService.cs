@@ -153,6 +153,25 @@ namespace IXRORA.Storage
             return null;
         }
 
+        public LocalizedEnum? GetLocalizedEnumeration(string locale, string viewParameterName, ApiParameter apiParameter)
+        {
+            LocalizedEnum? enumeration = null;
+            if (ProductConfig.Localizations.TryGetValue(locale, out var localization))
+                localization.Enums.TryGetValue(viewParameterName, out enumeration);
+
+            if (enumeration == null)
+                return null;
+
+            // All options are returned so the value can be chosen from them; a value outside the
+            // options is added as its own text, as GetLocalizedMapping does.
+            var localizedEnum = new LocalizedEnum();
+            foreach (var option in enumeration)
+                localizedEnum[option.Key] = option.Value;
+            localizedEnum.TryAdd(Convert.ToInt64(apiParameter.Value), $"{apiParameter.Value}");
+
+            return localizedEnum;
+        }
+
         public LocalizedMapping GetLocalizedMapping(string locale, string viewParameterName, ApiParameter apiParameter)
         {
             ProductConfig.Localizations.TryGetValue(locale, out var localization);

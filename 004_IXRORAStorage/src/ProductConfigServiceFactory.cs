@@ -8,7 +8,6 @@ public class ProductConfigServiceFactory(IProductConfigManager manager) : IProdu
     {
         // The configuration is read on each call, so every service created reflects whatever the
         // manager returns at that moment.
-        var config = productConfigManager.GetProductConfig();
-        return new ProductConfigService(config);
+        return new ProductConfigService(productConfigManager);
     }
 }

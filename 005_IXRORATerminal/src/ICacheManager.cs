@@ -15,6 +15,6 @@ namespace IXRORA.Terminal
 
         void UpdateCache(string key, string value);
 
-        string GetCache(string key);
+        string? GetCache(string key);
     }
 }

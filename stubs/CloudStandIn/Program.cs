@@ -22,9 +22,22 @@ app.Use(async (context, next) =>
     log.LogInformation("{method} {path}{query} -> {status}", context.Request.Method, context.Request.Path, context.Request.QueryString, context.Response.StatusCode);
 });
 
-// B2C sign-in: the authorize page signs the one user in at once and sends the code back.
-app.MapGet("/tfp/{domain}/{policy}/oauth2/v2.0/authorize", (string redirect_uri, string? state) =>
-    Results.Redirect($"{redirect_uri}?code={Guid.NewGuid():N}&state={Uri.EscapeDataString(state ?? "")}"));
+// B2C sign-in: the authorize page signs the one user in at once and sends the code back, as a
+// self-posting form when MSAL asks for response_mode=form_post (it does), else by a redirect.
+app.MapGet("/tfp/{domain}/{policy}/oauth2/v2.0/authorize", IResult (string redirect_uri, string? state, string? response_mode) =>
+{
+    var code = Guid.NewGuid().ToString("N");
+    if (response_mode != "form_post")
+        return Results.Redirect($"{redirect_uri}?code={code}&state={Uri.EscapeDataString(state ?? "")}");
+    var encode = System.Net.WebUtility.HtmlEncode;
+    return Results.Content($"""
+        <html><body onload="document.forms[0].submit()">
+        <form method="post" action="{encode(redirect_uri)}">
+        <input type="hidden" name="code" value="{code}"/>
+        <input type="hidden" name="state" value="{encode(state ?? "")}"/>
+        </form></body></html>
+        """, "text/html");
+});
 
 app.MapPost("/tfp/{domain}/{policy}/oauth2/v2.0/token", async (string domain, string policy, HttpRequest request) =>
 {

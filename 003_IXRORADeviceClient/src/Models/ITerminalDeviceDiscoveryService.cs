@@ -6,6 +6,11 @@ namespace IXRORA.DeviceClient.Models;
 public interface ITerminalDeviceDiscoveryService
 {
     /// <summary>
+    /// Texts a port's description must contain to be scanned (the product config's ComPortWhiteList)
+    /// </summary>
+    IEnumerable<string> ComPortWhiteList { get; }
+
+    /// <summary>
     /// Creates a Device and other devices if any are daisy chained by calling DiscoverDevicesAsync,
     /// returns the interim/selected device instance
     /// </summary>

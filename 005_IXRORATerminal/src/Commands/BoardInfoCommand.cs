@@ -7,12 +7,12 @@ public partial class BoardInfoCommand()
     : AbstractTerminalCommand(null)
 {
     private const string BOX_SUBTYPE = "General.Board.BoxSubType";
-    private const string BOX_SERIAL_DUCO = "General.Board.SerialDucoBox";
+    private const string BOX_SERIAL_DUCO = "General.Board.SerialNornetixBox";
     private const string BOX_SERIAL_BOARD = "General.Board.SerialBoardBox";
     private const string BOX_WIFI_KEY = "General.Lan.WifiApKey";
     private const string NODE_SUBTYPE = "General.SubType";
     private const string NODE_SERIAL_BOARD = "General.SerialBoard";
-    private const string NODE_SERIAL_DUCO = "General.SerialDuco";
+    private const string NODE_SERIAL_DUCO = "General.SerialNornetix";
     #region AbstractTerminalCommand implementation
 
     public override TerminalCommandType TerminalCommandType { get; } = TerminalCommandType.BoardInfo;

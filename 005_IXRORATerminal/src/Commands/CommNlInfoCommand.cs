@@ -10,9 +10,9 @@ namespace IXRORA.Terminal.Commands
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.CommNlInfo;
 
         public override IEnumerable<string> SupportedParameterList => [
-            "NetworkDuco.RssiN2M",
-            "NetworkDuco.RssiN2H",
-            "NetworkDuco.HopRf",
+            "NetworkNornetix.RssiN2M",
+            "NetworkNornetix.RssiN2H",
+            "NetworkNornetix.HopRf",
         ];
 
         public override IEnumerable<ITerminalDeviceParameter> ParseTerminalOutput(string terminalOutput)
@@ -52,19 +52,19 @@ namespace IXRORA.Terminal.Commands
                     parameters.Add(new()
                     {
                         Key = address,
-                        Name = "NetworkDuco.RssiN2M",
+                        Name = "NetworkNornetix.RssiN2M",
                         Value = rssiN2M
                     });
                     parameters.Add(new()
                     {
                         Key = address,
-                        Name = "NetworkDuco.RssiN2H",
+                        Name = "NetworkNornetix.RssiN2H",
                         Value = rssiN2H
                     });
                     parameters.Add(new()
                     {
                         Key = address,
-                        Name = "NetworkDuco.HopRf",
+                        Name = "NetworkNornetix.HopRf",
                         Value = hopCntRf
                     });
                 }

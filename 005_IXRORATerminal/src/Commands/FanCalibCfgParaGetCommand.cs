@@ -9,7 +9,7 @@ namespace IXRORA.Terminal.Commands
         /// Ids map to calibration names; only these ids are reported, others are skipped. Zone 4
         /// maps 4201 to pressure and 4200 to flow, the reverse of the other zones.
         /// </summary>
-        protected Dictionary<int, string> ParameterNameIdMap = new()
+        protected new Dictionary<int, string> ParameterNameIdMap = new()
         {
             { 1100, "Ventilation.Calibration.PressEhaCfg" },
             { 1101, "Ventilation.Calibration.FlowEhaCfg" },

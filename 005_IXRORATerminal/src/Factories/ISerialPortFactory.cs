@@ -7,6 +7,6 @@ namespace IXRORA.Terminal.Factories
     /// </summary>
     public interface ISerialPortFactory
     {
-        SerialPort CreateSerialPort(string portName);
+        TerminalSerialPort CreateSerialPort(string portName);
     }
 }

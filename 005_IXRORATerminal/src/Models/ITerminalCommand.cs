@@ -6,6 +6,10 @@ namespace IXRORA.Terminal.Models
     {
         string CommandName { get; }
 
+        IEnumerable<string> Args { get; }
+
+        void ValidateArgs();
+
         TerminalCommandType TerminalCommandType { get; }
 
         /// <summary>

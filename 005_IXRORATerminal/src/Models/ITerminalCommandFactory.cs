@@ -10,7 +10,7 @@ namespace IXRORA.Terminal.Models
         /// </summary>
         TerminalCommandType GetSystemUpdateCommandType(string moduleName, string subModuleName, string parameterName);
         
-        CommandParameterConfig GetCommandParameterConfig(TerminalCommandType commandType, string parameterName);
+        CommandParameterConfig? GetCommandParameterConfig(TerminalCommandType commandType, string parameterName);
         
         /// <summary>
         /// Nullable result, so callers must handle a missing id.
@@ -21,7 +21,7 @@ namespace IXRORA.Terminal.Models
 
         ITerminalCommand CreateCommand(TerminalCommandType type, IEnumerable<object> args);
 
-        ITerminalCommand CreateRandomCommand(string boxName = null);
+        ITerminalCommand CreateRandomCommand(string? boxName = null);
 
         /// <summary>
         /// Numeric parameter id to name, per command type.

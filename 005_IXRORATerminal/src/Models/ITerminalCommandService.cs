@@ -12,11 +12,11 @@ namespace IXRORA.Terminal.Models
     {
         bool IsDeviceConnected { get; }
 
-        Task OpenDeviceConnectionAsync(string portName, CancellationToken cancellationToken);
+        Task OpenDeviceConnectionAsync(string portName, CancellationToken cancellationToken = default);
 
         void CloseDeviceConnection();
 
-        Task ResetDeviceConnectionAsync(CancellationToken cancellationToken);
+        Task ResetDeviceConnectionAsync(CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Takes the token source itself rather than a token, with retryCount bounding repeated

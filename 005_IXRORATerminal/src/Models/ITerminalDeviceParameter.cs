@@ -11,7 +11,7 @@ namespace IXRORA.Terminal.Models
         [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
         int? Key { get; set; }
 
-        object Value { get; set; }
+        object? Value { get; set; }
 
         string Name { get; set; }
 

@@ -8,6 +8,6 @@ namespace IXRORA.BlazorApp.Models;
 public class BoxSerialUserInput
 {
     [Required]
-    [RegularExpression(@"^(P\d{6}-\d{6}-\d{3}|RS\d{10}|PS\d{10})$", ErrorMessage = "Allowed serial: PXXXXXX-XXXXXX-XXX, RSXXXXXXXXXX, PSXXXXXXXXXX")]
+    [RegularExpression(@"^(P\d{6}-\d{6}-\d{3}|RS\d{10}|PS\d{10})$", ErrorMessage = "Serial number is not valid")]
     public string SerialNumber { get; set; } = string.Empty;
 }

@@ -1,0 +1,10 @@
+namespace IXRORA.Terminal.Options
+{
+    public class FanParameterConfigOptions
+    {
+        /// <summary>
+        /// The dotted parameter name, e.g. "Ventilation.Calibration.Valid".
+        /// </summary>
+        public string Name { get; set; } = "";
+    }
+}

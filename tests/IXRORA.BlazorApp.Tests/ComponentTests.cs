@@ -1,0 +1,109 @@
+using IXRORA.BlazorApp.Components;
+using IXRORA.BlazorApp.Components.Controls;
+using IXRORA.BlazorApp.Components.Forms;
+using IXRORA.BlazorApp.Components.Layout;
+using IXRORA.BlazorApp.Components.Shared;
+using IXRORA.DeviceClient.Models;
+using IXRORA.Storage.Models;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+
+namespace IXRORA.BlazorApp.Tests;
+
+public class ComponentTests : AppTestContext
+{
+    [Theory]
+    [InlineData("p123456-123456-123", true)]
+    [InlineData("RS0123456789", true)]
+    [InlineData("PS012345678", false)]
+    [InlineData("P123456-12345-123", false)]
+    [InlineData("XX0123456789", false)]
+    public void BoxSerialNumberForm_SubmitsOnlyAWellFormedSerial(string serial, bool accepted)
+    {
+        var cut = Render<BoxSerialNumberForm>();
+
+        cut.Find("#ducoserial").Input(serial);
+        Assert.Equal(!accepted, cut.Find("button[type=submit]").HasAttribute("disabled"));
+        cut.Find("form").Submit();
+
+        Assert.Equal(accepted, Navigation.Uri.EndsWith("/project"));
+        Assert.Equal(accepted ? char.ToUpper(serial[0]) + serial[1..] : "", AppState.NornetixBoxSerial);
+        Assert.Equal(!accepted, cut.Markup.Contains("Serial number is not valid"));
+    }
+
+    [Fact]
+    public void ProjectDetailsForm_ValidatesFieldsAndFiltersCountries()
+    {
+        AppState.NornetixBoxSerial = "P123456-251231-123";
+        var cut = Render<ProjectDetailsForm>();
+        cut.WaitForElement("#country");
+
+        cut.Find("form").Submit();
+        Assert.NotEmpty(cut.FindAll(".validation-message"));
+        Assert.Null(AppState.Project);
+
+        cut.Find("#country").Input("sw");
+        Assert.Equal(["Sweden", "Switzerland"], cut.FindAll(".country-dropdown li").Select(li => li.TextContent));
+        Assert.Contains("input-error", cut.Find("#country").ClassName);
+
+        cut.Find(".country-dropdown li").MouseDown();
+        foreach (var (id, value) in new[] { ("reference", "Ref 1"), ("street", "Main"), ("housenumber", "1"), ("postalcode", "1000"), ("city", "Brussels") })
+            cut.Find("#" + id).Change(value);
+        cut.Find("form").Submit();
+
+        Assert.Equal("SE", AppState.Project?.Country);
+        Assert.EndsWith("/connect", Navigation.Uri);
+    }
+
+    [Fact]
+    public async Task ModalDialog_OpensAndCloses()
+    {
+        bool closed = false;
+        var cut = Render<ModalDialog>(p => p.Add(m => m.Title, "Title").AddChildContent("<p id=\"content\">Body</p>").Add(m => m.OnClosed, () => closed = true));
+        Assert.Empty(cut.FindAll("#content"));
+
+        await cut.InvokeAsync(cut.Instance.Open);
+        Assert.Single(cut.FindAll("#content"));
+
+        cut.Find(".modal-close").Click();
+        Assert.Empty(cut.FindAll("#content"));
+        Assert.True(closed);
+    }
+
+    [Theory]
+    [InlineData("/start", false, false, false)]
+    [InlineData("/not-found", true, false, true)]
+    [InlineData("/project", true, false, false)]
+    [InlineData("/project", true, true, true)]
+    [InlineData("/connect", true, true, false)]
+    [InlineData("/service", true, true, false)]
+    [InlineData("/report", true, true, false)]
+    public void Routes_RefusesPagesWithoutTheirPrerequisites(string path, bool signedIn, bool withSerial, bool allowed)
+    {
+        ComponentFactories.AddStub<LocalizationsView>();
+        var cut = Render<Routes>();
+        if (signedIn)
+            SignIn();
+        if (withSerial)
+            AppState.NornetixBoxSerial = "P123456-251231-123";
+
+        cut.InvokeAsync(() => Navigation.NavigateTo(path));
+
+        Assert.Equal(allowed, Navigation.Uri.EndsWith(path));
+    }
+
+    [Fact]
+    public void FooterComponent_ShowsStageBadgeVersionAndLinks()
+    {
+        SignIn();
+        var cut = Render<CascadingAuthenticationState>(p => p.AddChildContent<FooterComponent>());
+
+        Assert.Equal("DEV", cut.Find(".badge").TextContent);
+        Assert.Contains("2.1.0", cut.Markup);
+
+        cut.FindAll("button").Single(b => b.TextContent == "Installer Portal").Click();
+        Assert.Equal("https://installer-dev.vendor-portal.example/", Navigation.Uri);
+        cut.FindAll("button").Single(b => b.TextContent == "Help").Click();
+        Assert.StartsWith("https://support.vendor.example/installer-tool/help", Navigation.Uri);
+    }
+}
