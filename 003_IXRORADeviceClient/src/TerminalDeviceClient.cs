@@ -95,8 +95,8 @@ namespace IXRORA.DeviceClient
         public Task<IEnumerable<ApiAction>> GetAllSystemActionsAsync(CancellationToken cancellationToken = default)
         {
             // Only entries that have an ApiName become actions. The ?? [] never applies, because
-            // Select does not return null.
-            var commands = _apiConversion.UrlMapping[ACTION][GET].Where(cmd => cmd.ApiName != null).Select(cmd => new ApiAction { Action = cmd.ApiName! }) ?? [];
+            // ToList does not return null. The list holds the objects the rules remove.
+            var commands = _apiConversion.UrlMapping[ACTION][GET].Where(cmd => cmd.ApiName != null).Select(cmd => new ApiAction { Action = cmd.ApiName! }).ToList() ?? [];
             
             // The box itself is described as a virtual node 1 of type BOX, so the node-style rules
             // also filter system actions.
@@ -159,8 +159,9 @@ namespace IXRORA.DeviceClient
                 return result;
             }
 
-            // Entries without an ApiName become actions with an empty name.
-            var availableActions = methods[GET].Select(cmd => new ApiAction { Action = cmd.ApiName ?? "" });
+            // Entries without an ApiName become actions with an empty name. They are listed once,
+            // so the rules remove the same objects they were given.
+            var availableActions = methods[GET].Select(cmd => new ApiAction { Action = cmd.ApiName ?? "" }).ToList();
             
             // Extract node IDs from network
             var networkCmdResult = await GetNetworkCommandResult(CONFIG_NODES, GET, [], [], [], cancellationToken) ?? [];

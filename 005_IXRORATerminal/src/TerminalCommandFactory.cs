@@ -58,9 +58,10 @@ namespace IXRORA.Terminal
             CreateCommand(RandomCommandTypes[Random.Shared.Next(RandomCommandTypes.Length)]);
 
         /// <summary>
-        /// Empty for a command type without configured parameters.
+        /// Empty for a command type without configured parameters; an id listed under several
+        /// modules is named by its first entry.
         /// </summary>
         public Dictionary<int, string> GetParameterIdMapping(TerminalCommandType commandType) =>
-            commandParameterConfig.Value.GetValueOrDefault(commandType)?.ToDictionary(entry => entry.Value.Id, entry => entry.Key) ?? [];
+            commandParameterConfig.Value.GetValueOrDefault(commandType)?.DistinctBy(entry => entry.Value.Id).ToDictionary(entry => entry.Value.Id, entry => entry.Key) ?? [];
     }
 }

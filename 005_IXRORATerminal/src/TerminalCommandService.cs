@@ -95,7 +95,6 @@ namespace IXRORA.Terminal
         {
             CloseDeviceConnection();
             _portLock.Dispose();
-            GC.SuppressFinalize(this);
         }
     }
 }

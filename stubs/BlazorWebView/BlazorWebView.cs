@@ -18,11 +18,14 @@ public class BlazorWebView : View
 
     public ObservableCollection<RootComponent> RootComponents { get; } = new();
 
-    /// <summary>Serves the page at <paramref name="baseUri"/> (http on loopback) with the app's services, and opens "/".</summary>
-    public async Task StartAsync(IServiceProvider services, Uri baseUri)
+    /// <summary>
+    /// Serves the page at <paramref name="baseUri"/> (http on loopback) with the app's services, and opens "/";
+    /// <paramref name="dispatcher"/> stands for the platform's UI thread.
+    /// </summary>
+    public async Task StartAsync(IServiceProvider services, Uri baseUri, Dispatcher dispatcher)
     {
         var contentRoot = Path.Combine(AppContext.BaseDirectory, Path.GetDirectoryName(HostPage) ?? "");
-        _manager = new LoopbackWebViewManager(services, baseUri, new PhysicalFileProvider(contentRoot), Path.GetFileName(HostPage)!);
+        _manager = new LoopbackWebViewManager(services, dispatcher, baseUri, new PhysicalFileProvider(contentRoot), Path.GetFileName(HostPage)!);
         foreach (var root in RootComponents)
         {
             await _manager.Dispatcher.InvokeAsync(() => _manager.AddRootComponentAsync(root.ComponentType!, root.Selector!, ParameterView.Empty));

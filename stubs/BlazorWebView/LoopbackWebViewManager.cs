@@ -31,8 +31,8 @@ internal sealed class LoopbackWebViewManager : WebViewManager
     private WebSocket? _socket;
     private Task _sending = Task.CompletedTask;
 
-    public LoopbackWebViewManager(IServiceProvider services, Uri baseUri, IFileProvider fileProvider, string hostPage)
-        : base(services, Dispatcher.CreateDefault(), baseUri, fileProvider, new JSComponentConfigurationStore(), hostPage)
+    public LoopbackWebViewManager(IServiceProvider services, Dispatcher dispatcher, Uri baseUri, IFileProvider fileProvider, string hostPage)
+        : base(services, dispatcher, baseUri, fileProvider, new JSComponentConfigurationStore(), hostPage)
     {
         _baseUri = baseUri;
         _listener.Prefixes.Add(baseUri.ToString());

@@ -5,6 +5,7 @@
 // StandIn:Role (the user's company role), StandIn:ExpiresIn (token lifetime, seconds),
 // StandIn:IssuedDaysAgo (age of the issued tokens, days).
 using System.Collections.Concurrent;
+using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -22,22 +23,16 @@ app.Use(async (context, next) =>
     log.LogInformation("{method} {path}{query} -> {status}", context.Request.Method, context.Request.Path, context.Request.QueryString, context.Response.StatusCode);
 });
 
-// B2C sign-in: the authorize page signs the one user in at once and sends the code back, as a
-// self-posting form when MSAL asks for response_mode=form_post (it does), else by a redirect.
-app.MapGet("/tfp/{domain}/{policy}/oauth2/v2.0/authorize", IResult (string redirect_uri, string? state, string? response_mode) =>
-{
-    var code = Guid.NewGuid().ToString("N");
-    if (response_mode != "form_post")
-        return Results.Redirect($"{redirect_uri}?code={code}&state={Uri.EscapeDataString(state ?? "")}");
-    var encode = System.Net.WebUtility.HtmlEncode;
-    return Results.Content($"""
+// B2C sign-in: the authorize page signs the one user in at once and sends the code back to the
+// redirect URI in a self-posting form (MSAL asks for response_mode=form_post).
+app.MapGet("/tfp/{domain}/{policy}/oauth2/v2.0/authorize", (string redirect_uri, string? state) =>
+    Results.Content($"""
         <html><body onload="document.forms[0].submit()">
-        <form method="post" action="{encode(redirect_uri)}">
-        <input type="hidden" name="code" value="{code}"/>
-        <input type="hidden" name="state" value="{encode(state ?? "")}"/>
+        <form method="post" action="{WebUtility.HtmlEncode(redirect_uri)}">
+        <input type="hidden" name="code" value="{Guid.NewGuid():N}"/>
+        <input type="hidden" name="state" value="{WebUtility.HtmlEncode(state)}"/>
         </form></body></html>
-        """, "text/html");
-});
+        """, "text/html"));
 
 app.MapPost("/tfp/{domain}/{policy}/oauth2/v2.0/token", async (string domain, string policy, HttpRequest request) =>
 {
@@ -46,7 +41,7 @@ app.MapPost("/tfp/{domain}/{policy}/oauth2/v2.0/token", async (string domain, st
         return Results.BadRequest(new { error = "unsupported_grant_type" });
 
     const string userId = "5f0c7c1e-2b4d-4c59-9a39-1d6f6c0b7a11";
-    var tenantId = settings["TenantId"] ?? "3e7b0e0a-6c1f-4d5e-8f3a-2a9d4b6c8e01";
+    const string tenantId = "00000000-0000-0000-0000-0000000000d1";
     var expiresIn = settings.GetValue("ExpiresIn", 3600);
     var issued = DateTimeOffset.UtcNow.AddDays(-settings.GetValue("IssuedDaysAgo", 0.0));
     var companyRole = JsonSerializer.Serialize(new

@@ -22,10 +22,12 @@ Native.tcsetattr(master, TCSANOW, termios);
 Directory.CreateDirectory(Path.GetDirectoryName(link)!);
 File.Delete(link);
 File.CreateSymbolicLink(link, slavePath);
-void Stop(PosixSignalContext _) { File.Delete(link); Environment.Exit(0); }
+// The link goes with this process unless another stand-in has taken the name since.
+void RemoveLink() { if (new FileInfo(link).LinkTarget == slavePath) File.Delete(link); }
+void Stop(PosixSignalContext _) { RemoveLink(); Environment.Exit(0); }
 using var onInt = PosixSignalRegistration.Create(PosixSignal.SIGINT, Stop);
 using var onTerm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, Stop);
-AppDomain.CurrentDomain.ProcessExit += (_, _) => File.Delete(link);
+AppDomain.CurrentDomain.ProcessExit += (_, _) => RemoveLink();
 
 Console.WriteLine($"Ventilation unit stand-in serving {link} -> {slavePath}");
 var unit = new Unit();

@@ -85,7 +85,7 @@ class Unit
             [2] = new("LANGUAGE", 1L, "", 0, 1, 20),
             [3] = new("COUNTRY", 32L, "", 0, 1, 999),
         },
-        ["freezeprotect"] = new() { [1] = new("HEATER EXTERNAL PRESENT", 0L, "", 0, 1, 1) },
+        ["freezeprotect"] = new() { [8] = new("HEATER EXTERNAL PRESENT", 0L, "", 0, 1, 1) },
         ["nightboost"] = new()
         {
             [1] = new("ENABLE", 0L, "", 0, 1, 1),
@@ -169,7 +169,7 @@ class Unit
                 "sensorctrlparaset" => Set(N(a[0]).SensorCtrl, a[1], a[2]),
                 "centralhumctrlparaset" => Set(Tables["centralhumctrl"], a[0], a[1]),
                 "fanparaset" => Set(Tables["fan"], a[0], a[1]),
-                "ioparaset" => Set(Tables["io"], a[0], a[1]),
+                "ioparaset" => Set(Tables["io"], a[^2], a[^1]),
                 "modbusparaset" => Set(Tables["io"], a[0], a[1]),
                 "nightboostparaset" => Set(Tables["nightboost"], a[0], a[1]),
                 "settingsparaset" => Set(Tables[a[0]], a[1], a[2]),
@@ -180,7 +180,7 @@ class Unit
                 _ => $"Unknown command: {words[0]}",
             };
         }
-        catch (Exception e) when (e is FormatException or IndexOutOfRangeException or KeyNotFoundException or InvalidOperationException)
+        catch (Exception e)
         {
             return $"Error: {e.Message}";
         }

@@ -4,6 +4,7 @@
 using System.Reflection;
 using IXRORA.BlazorApp;
 using Microsoft.AspNetCore.Components.WebView.Maui;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
@@ -13,9 +14,11 @@ var storageFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFold
 typeof(SecureStorage).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [new FileSecureStorage(storageFile)]);
 
 var mauiApp = MauiProgram.CreateMauiApp();
-var window = (Window)mauiApp.Services.GetRequiredService<IApplication>().CreateWindow(null);
+// The platform's UI thread, which the web view's renderer shares.
+var uiThread = Microsoft.AspNetCore.Components.Dispatcher.CreateDefault();
+var window = await uiThread.InvokeAsync(() => (Window)mauiApp.Services.GetRequiredService<IApplication>().CreateWindow(null));
 var webView = window.Page!.GetVisualTreeDescendants().OfType<BlazorWebView>().First();
 var url = new Uri($"http://127.0.0.1:{port}/");
-await webView.StartAsync(mauiApp.Services, url);
+await webView.StartAsync(mauiApp.Services, url, uiThread);
 Console.WriteLine($"IXRORA is served at {url} (Ctrl+C ends it)");
 await Task.Delay(Timeout.Infinite);

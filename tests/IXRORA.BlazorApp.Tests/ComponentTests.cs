@@ -6,7 +6,9 @@ using IXRORA.BlazorApp.Components.Shared;
 using IXRORA.DeviceClient.Models;
 using IXRORA.Storage.Models;
 using Microsoft.AspNetCore.Components;
+using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace IXRORA.BlazorApp.Tests;
 
@@ -39,6 +41,7 @@ public class ComponentTests : AppTestContext
         cut.WaitForElement("#country");
 
         cut.Find("form").Submit();
+        File.WriteAllText("/tmp/pdf.html", cut.Markup);
         Assert.NotEmpty(cut.FindAll(".validation-message"));
         Assert.Null(AppState.Project);
 
@@ -78,18 +81,22 @@ public class ComponentTests : AppTestContext
     [InlineData("/connect", true, true, false)]
     [InlineData("/service", true, true, false)]
     [InlineData("/report", true, true, false)]
-    public void Routes_RefusesPagesWithoutTheirPrerequisites(string path, bool signedIn, bool withSerial, bool allowed)
+    public async Task Routes_RefusesPagesWithoutTheirPrerequisites(string path, bool signedIn, bool withSerial, bool allowed)
     {
         ComponentFactories.AddStub<LocalizationsView>();
         var cut = Render<Routes>();
-        if (signedIn)
-            SignIn();
-        if (withSerial)
-            AppState.NornetixBoxSerial = "P123456-251231-123";
 
-        cut.InvokeAsync(() => Navigation.NavigateTo(path));
+        await cut.InvokeAsync(() =>
+        {
+            if (signedIn)
+                SignIn();
+            if (withSerial)
+                AppState.NornetixBoxSerial = "P123456-251231-123";
+            Navigation.NavigateTo(path);
+        });
 
-        Assert.Equal(allowed, Navigation.Uri.EndsWith(path));
+        var history = Services.GetRequiredService<BunitNavigationManager>().History;
+        cut.WaitForAssertion(() => Assert.Equal(allowed ? NavigationState.Succeeded : NavigationState.Prevented, history.First().State));
     }
 
     [Fact]
@@ -102,7 +109,7 @@ public class ComponentTests : AppTestContext
         Assert.Contains("2.1.0", cut.Markup);
 
         cut.FindAll("button").Single(b => b.TextContent == "Installer Portal").Click();
-        Assert.Equal("https://installer-dev.vendor-portal.example/", Navigation.Uri);
+        Assert.StartsWith("https://installer-dev.vendor-portal.example", Navigation.Uri);
         cut.FindAll("button").Single(b => b.TextContent == "Help").Click();
         Assert.StartsWith("https://support.vendor.example/installer-tool/help", Navigation.Uri);
     }

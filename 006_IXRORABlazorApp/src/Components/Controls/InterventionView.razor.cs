@@ -14,7 +14,6 @@ using Microsoft.Extensions.Options;
 
 using System.Collections.Concurrent;
 
-using Common.Extensions;
 
 /// <summary>
 /// Service screen with four cards: network tree, system data, node info and settings. Each card

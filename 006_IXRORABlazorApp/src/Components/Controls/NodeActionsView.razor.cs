@@ -6,7 +6,6 @@ namespace IXRORA.BlazorApp.Components.Controls
     using Microsoft.AspNetCore.Components.Web;
     using IXRORA.BlazorApp.Components.Shared;
     using IXRORA.Common.Models;
-    using IXRORA.Common.State;
     using IXRORA.DeviceClient;
     using IXRORA.DeviceClient.Models;
     using IXRORA.Storage.Options;

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using IXRORA.BlazorApp.Components.Shared;
 using IXRORA.BlazorApp.Models;
 using IXRORA.Common.Models;
-using IXRORA.Common.State;
 using IXRORA.DeviceClient;
 using IXRORA.DeviceClient.Models;
 using IXRORA.Storage.Options;

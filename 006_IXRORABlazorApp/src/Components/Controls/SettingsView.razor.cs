@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using IXRORA.BlazorApp.Components.Shared;
 using IXRORA.Common.Models;
-using IXRORA.Common.State;
 using IXRORA.DeviceClient.Models;
 using IXRORA.Storage.Options;
 using System.Collections.Generic;
