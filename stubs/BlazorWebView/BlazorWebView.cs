@@ -1,5 +1,5 @@
 // Stand-in for MAUI's BlazorWebView (Microsoft.AspNetCore.Components.WebView.Maui, not served): the control and its
-// root components as MainPage.xaml declares them; Start serves them to a browser on loopback (LoopbackWebViewManager).
+// root components as MainPage.xaml declares them; StartAsync serves them to a browser on loopback (LoopbackWebViewManager).
 using System.Collections.ObjectModel;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Maui.Controls;
@@ -11,8 +11,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui;
 /// <summary>A view that hosts Blazor root components.</summary>
 public class BlazorWebView : View
 {
-    private LoopbackWebViewManager? _manager;
-
     /// <summary>The host page, relative to the app's base directory; its folder is the content root.</summary>
     public string? HostPage { get; set; }
 
@@ -25,12 +23,12 @@ public class BlazorWebView : View
     public async Task StartAsync(IServiceProvider services, Uri baseUri, Dispatcher dispatcher)
     {
         var contentRoot = Path.Combine(AppContext.BaseDirectory, Path.GetDirectoryName(HostPage) ?? "");
-        _manager = new LoopbackWebViewManager(services, dispatcher, baseUri, new PhysicalFileProvider(contentRoot), Path.GetFileName(HostPage)!);
+        var manager = new LoopbackWebViewManager(services, dispatcher, baseUri, new PhysicalFileProvider(contentRoot), Path.GetFileName(HostPage)!);
         foreach (var root in RootComponents)
         {
-            await _manager.Dispatcher.InvokeAsync(() => _manager.AddRootComponentAsync(root.ComponentType!, root.Selector!, ParameterView.Empty));
+            await manager.Dispatcher.InvokeAsync(() => manager.AddRootComponentAsync(root.ComponentType!, root.Selector!, ParameterView.Empty));
         }
-        _manager.Navigate("/");
+        manager.Navigate("/");
     }
 }
 

@@ -12,8 +12,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui;
 
 internal sealed class LoopbackWebViewManager : WebViewManager
 {
-    private const string IpcPath = "/_webview";
-
     private const string HostScript = """
         <script>(() => {
             const ws = new WebSocket("ws" + location.origin.slice(4) + "/_webview"), queue = [];
@@ -51,12 +49,6 @@ internal sealed class LoopbackWebViewManager : WebViewManager
         {
             _sending = _sending.ContinueWith(_ => socket.SendAsync(bytes, WebSocketMessageType.Text, true, default)).Unwrap();
         }
-    }
-
-    protected override async ValueTask DisposeAsyncCore()
-    {
-        _listener.Close();
-        await base.DisposeAsyncCore();
     }
 
     private async Task ListenAsync()

@@ -34,7 +34,7 @@ app.MapGet("/tfp/{domain}/{policy}/oauth2/v2.0/authorize", (string redirect_uri,
         </form></body></html>
         """, "text/html"));
 
-app.MapPost("/tfp/{domain}/{policy}/oauth2/v2.0/token", async (string domain, string policy, HttpRequest request) =>
+app.MapPost("/tfp/{domain}/{policy}/oauth2/v2.0/token", async (string policy, HttpRequest request) =>
 {
     var form = await request.ReadFormAsync();
     if (form["grant_type"] != "authorization_code" && form["grant_type"] != "refresh_token")

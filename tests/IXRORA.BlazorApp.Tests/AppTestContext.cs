@@ -18,7 +18,11 @@ public abstract class AppTestContext : BunitContext
 {
     static AppTestContext()
     {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "ixrora-blazorapp-tests"));
+        string dataHome = Path.Combine(Path.GetTempPath(), "ixrora-blazorapp-tests");
+        if (Directory.Exists(dataHome))
+            Directory.Delete(dataHome, true);
+        Directory.CreateDirectory(dataHome);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
         Directory.CreateDirectory(GlobalConstants.AppDataDirectory);
         using var context = new AppDbContext();
         context.ApplyMigrations();

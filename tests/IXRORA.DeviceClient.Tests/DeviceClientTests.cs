@@ -214,9 +214,9 @@ public class DeviceClientTests(UnitFixture unit) : IClassFixture<UnitFixture>
     }
 
     [Theory]
-    [InlineData("en", "Sensors", "Wireless", "Normal", "Identify on")]
-    [InlineData("nl", "Sensoren", "Draadloos", "Normaal", "Identificatie aan")]
-    public async Task ViewDataFactory_LocalizesTheUnitsData(string locale, string sensors, string wireless, string rhDetection, string identifyOn)
+    [InlineData("en", "Sensors", "Wireless", "Normal", "Inactive", "Identify on")]
+    [InlineData("nl", "Sensoren", "Draadloos", "Normaal", "Niet actief", "Identificatie aan")]
+    public async Task ViewDataFactory_LocalizesTheUnitsData(string locale, string sensors, string wireless, string rhDetection, string frostState, string identifyOn)
     {
         var client = await unit.Connect();
         var views = unit.Get<IViewDataFactory>();
@@ -235,7 +235,7 @@ public class DeviceClientTests(UnitFixture unit) : IClassFixture<UnitFixture>
         // View rules: the box's own node shows neither ventilation nor radio data.
         Assert.Equal(["NodeGeneral", "NodeSensors"], box.Keys);
         Assert.Equal(["BoxGeneral", "BoxTemperatures", "BoxFans", "BoxHeatRecovery", "BoxNetwork"], boxInfo.Keys);
-        Assert.Equal(("8.5", "COMFORT"), (Value(boxInfo, "BoxTemperatures", "BoxTempOda"), Value(boxInfo, "BoxGeneral", "BoxSubTypeName")));
+        Assert.Equal(("8.5", "COMFORT", frostState), (Value(boxInfo, "BoxTemperatures", "BoxTempOda"), Value(boxInfo, "BoxGeneral", "BoxSubTypeName"), Value(boxInfo, "BoxHeatRecovery", "BoxFrostState")));
         Assert.Equal(rhDetection, Value(rhSettings, "NodeSensorSettings", "NodeRhDetMode"));
         Assert.Equal(identifyOn, actions["NodeActions"].First().LocalizedName);
         Assert.Equal(["SetIdentify", "SetIdentify", "Reboot"], actions["NodeActions"].Select(action => action.ApiName));
