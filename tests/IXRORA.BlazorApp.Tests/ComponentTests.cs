@@ -41,7 +41,6 @@ public class ComponentTests : AppTestContext
         cut.WaitForElement("#country");
 
         cut.Find("form").Submit();
-        File.WriteAllText("/tmp/pdf.html", cut.Markup);
         Assert.NotEmpty(cut.FindAll(".validation-message"));
         Assert.Null(AppState.Project);
 

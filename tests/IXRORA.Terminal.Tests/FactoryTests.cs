@@ -29,7 +29,7 @@ public class FactoryTests
     [Theory]
     [InlineData("Ventilation", "Ctrl", "FlowLvlMan2", TerminalCommandType.FanParaSet, 3, null)]
     [InlineData("NightBoost", "General", "TimeStart", TerminalCommandType.SettingsParaSet, 5, "nightboost")]
-    [InlineData("General", "Lan", "StaticIp", TerminalCommandType.IoParaSet, 6, null)]
+    [InlineData("General", "Lan", "StaticIp", TerminalCommandType.IoParaSet, 6, "1")]
     public void SystemUpdate_FindsTheSetCommandAndTheParameterOnTheUnit(string module, string subModule, string parameter,
         TerminalCommandType expectedType, int expectedId, string? expectedModule)
     {
