@@ -1,10 +1,17 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Claims;
+using IXRORA.Authentication;
+using IXRORA.Authentication.Models;
 using IXRORA.BlazorApp.Components;
 using IXRORA.BlazorApp.Components.Controls;
 using IXRORA.BlazorApp.Components.Forms;
 using IXRORA.BlazorApp.Components.Layout;
+using IXRORA.BlazorApp.Components.Pages;
 using IXRORA.BlazorApp.Components.Shared;
-using IXRORA.DeviceClient.Models;
-using IXRORA.Storage.Models;
+using IXRORA.Storage.Options;
 using Microsoft.AspNetCore.Components;
 using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -111,5 +118,55 @@ public class ComponentTests : AppTestContext
         Assert.StartsWith("https://installer-dev.vendor-portal.example", Navigation.Uri);
         cut.FindAll("button").Single(b => b.TextContent == "Help").Click();
         Assert.StartsWith("https://support.vendor.example/installer-tool/help", Navigation.Uri);
+    }
+
+    [Fact]
+    public void StartPage_OffersANewerToolVersionOnce()
+    {
+        Services.PostConfigure<ProductConfig>(c => c.ToolInfo.LatestVersion = "9.9.9");
+        var cut = Render<StartPage>();
+
+        cut.WaitForAssertion(() => Assert.Contains("Update 9.9.9 available", cut.Markup));
+        Assert.True(AppState.IsToolUpdateChecked);
+    }
+
+    [Theory]
+    [InlineData("Installer", true)]
+    [InlineData("guest", false)]
+    public async Task LoginForm_SignsInThroughTheCloudStandIn_OnlyAnAllowedRole(string role, bool admitted)
+    {
+        string repoRoot = typeof(ComponentTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "RepoRoot").Value!;
+        // MSAL opens the sign-in page with xdg-open: the stand-in's one in stubs/bin.
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(repoRoot, "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string standInDir = Path.Combine(repoRoot, "stubs", "CloudStandIn", "bin", "Debug", "net10.0");
+        using var standIn = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(standInDir, "CloudStandIn.dll"), $"--Urls=https://localhost:{port}", $"--StandIn:Role={role}"]) { WorkingDirectory = standInDir, RedirectStandardOutput = true })!;
+        Services.PostConfigure<AuthConfig>(c => c.B2cEnvironments.Dev.Instance = $"https://localhost:{port}");
+        Services.PostConfigure<CloudConfig>(c => c.Dev.ApimHostName = $"localhost:{port}");
+        var authenticationService = Services.GetRequiredService<IAuthenticationService>();
+        try
+        {
+            using var http = new HttpClient();
+            for (int i = 0; i < 100 && !await http.GetAsync($"https://localhost:{port}/").ContinueWith(t => t.IsCompletedSuccessfully); i++)
+                await Task.Delay(100);
+            await authenticationService.Initialize(new object());
+            ClaimsPrincipal? user = null;
+            string? refusal = null;
+            var cut = Render<LoginForm>(p => p.Add(f => f.LoginSuccess, u => user = u).Add(f => f.LoginFailed, e => refusal = e));
+
+            cut.Find(".btn-login").Click();
+
+            cut.WaitForAssertion(() => Assert.True(user != null || refusal != null), TimeSpan.FromSeconds(30));
+            Assert.Equal(admitted, user?.IsInRole(role) == true);
+            Assert.Equal(admitted, refusal is null);
+        }
+        finally
+        {
+            await authenticationService.SignOutAsync();
+            standIn.Kill();
+        }
     }
 }
