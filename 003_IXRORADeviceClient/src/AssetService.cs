@@ -26,9 +26,10 @@ namespace IXRORA.DeviceClient
         public AssetService(string absoluteRootPath, string treeviewIconsPath, string masterImagesPath, string nodeImagesPath)
         {
             this.rootPath = absoluteRootPath;
-            this.treeviewIconsPath = treeviewIconsPath;
-            this.masterImagesPath = masterImagesPath;
-            this.nodeImagesPath = nodeImagesPath;
+            // Either separator is accepted; the file checks use the platform's.
+            this.treeviewIconsPath = treeviewIconsPath.Replace('\\', Path.DirectorySeparatorChar);
+            this.masterImagesPath = masterImagesPath.Replace('\\', Path.DirectorySeparatorChar);
+            this.nodeImagesPath = nodeImagesPath.Replace('\\', Path.DirectorySeparatorChar);
         }
 
         // 'path' param should be an absolute path

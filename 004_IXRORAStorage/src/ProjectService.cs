@@ -90,6 +90,7 @@ namespace IXRORA.Storage
             context.Projects.RemoveRange(context.Projects);
 
             context.SaveChanges();
+            ReportQueueCount = 0;
         }
 
         public void StoreProject(ProjectDetails projectDetails)

@@ -18,10 +18,7 @@ public abstract class AppTestContext : BunitContext
 {
     static AppTestContext()
     {
-        string dataHome = Path.Combine(Path.GetTempPath(), "ixrora-blazorapp-tests");
-        if (Directory.Exists(dataHome))
-            Directory.Delete(dataHome, true);
-        Directory.CreateDirectory(dataHome);
+        string dataHome = Directory.CreateTempSubdirectory("ixrora-blazorapp-tests").FullName;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
         Directory.CreateDirectory(GlobalConstants.AppDataDirectory);
         using var context = new AppDbContext();

@@ -126,8 +126,11 @@ public class ComponentTests : AppTestContext
         Services.PostConfigure<ProductConfig>(c => c.ToolInfo.LatestVersion = "9.9.9");
         var cut = Render<StartPage>();
 
-        cut.WaitForAssertion(() => Assert.Contains("Update 9.9.9 available", cut.Markup));
-        Assert.True(AppState.IsToolUpdateChecked);
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains("Update 9.9.9 available", cut.Markup);
+            Assert.True(AppState.IsToolUpdateChecked);
+        });
     }
 
     [Theory]

@@ -240,4 +240,16 @@ public class DeviceClientTests(UnitFixture unit) : IClassFixture<UnitFixture>
         Assert.Equal(identifyOn, actions["NodeActions"].First().LocalizedName);
         Assert.Equal(["SetIdentify", "SetIdentify", "Reboot"], actions["NodeActions"].Select(action => action.ApiName));
     }
+
+    /// <summary>BlazorAppHost names the asset folders with backslashes: each of the unit's kinds still gets its own shipped picture.</summary>
+    [Theory]
+    [InlineData(1, "BOX", "icons/treeview/NodeIcon_BOX_ENERGY_COMFORT.svg", "images/master/BoxImage_ENERGY_COMFORT.png")]
+    [InlineData(2, "UCCO2", "icons/treeview/NodeIcon_UCCO2.svg", "images/nodes/NodeImage_UCCO2.png")]
+    [InlineData(5, "UNKNOWN", "icons/treeview/NodeIcon_FALLBACK.svg", "images/nodes/NodeImage_FALLBACK.png")]
+    public void AssetService_FindsTheShippedPictures(int nodeId, string nodeType, string icon, string image)
+    {
+        var assets = new AssetService(Path.Combine(AppContext.BaseDirectory.Split("tests/")[0], "006_IXRORABlazorApp/src/wwwroot"), "icons\\treeview", "images\\master", "images\\nodes");
+        Assert.EndsWith(icon, assets.GetNodeIcon(nodeId, nodeType, "RF", "ENERGY", "COMFORT", 1));
+        Assert.EndsWith(image, assets.GetNodeImage(nodeId, nodeType, "RF", "ENERGY", "COMFORT", 1));
+    }
 }

@@ -1,0 +1,198 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Reflection;
+using System.Text.Json;
+using IXRORA.BlazorApp.Components.Controls;
+using IXRORA.BlazorApp.Components.Pages;
+using IXRORA.DeviceClient;
+using IXRORA.DeviceClient.Helper;
+using IXRORA.DeviceClient.Models;
+using IXRORA.Storage;
+using IXRORA.Storage.Models;
+using IXRORA.Terminal.Models;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace IXRORA.BlazorApp.Tests;
+
+/// <summary>
+/// The unit stand-in (stubs/DeviceSimulator) on a by-id link of these tests' own.
+/// </summary>
+public sealed class ViewUnit : IDisposable
+{
+    public const string LinkName = "usb-IXRORA_Ventilation_Unit_ViewTests-if00-port0";
+    private const string Link = "/dev/serial/by-id/" + LinkName;
+    private readonly Process _unit;
+
+    /// <summary>The command lines the unit received.</summary>
+    public ConcurrentQueue<string> Received { get; } = new();
+
+    public ViewUnit()
+    {
+        string repoRoot = typeof(ViewUnit).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "RepoRoot").Value!;
+        string simulator = Path.Combine(repoRoot, "stubs", "DeviceSimulator", "bin", "Debug", "net10.0", "DeviceSimulator.dll");
+        _unit = new Process { StartInfo = new ProcessStartInfo("dotnet") { ArgumentList = { simulator, Link }, RedirectStandardOutput = true } };
+        _unit.OutputDataReceived += (_, line) => Received.Enqueue(line.Data ?? "");
+        _unit.Start();
+        _unit.BeginOutputReadLine();
+        Assert.True(SpinWait.SpinUntil(() => Received.Any(line => line.Contains(Link)), 20000), "The unit stand-in did not start");
+    }
+
+    public void Dispose()
+    {
+        _unit.Kill();
+        _unit.WaitForExit();
+        File.Delete(Link);
+    }
+}
+
+public class DeviceViewTests : AppTestContext, IClassFixture<ViewUnit>
+{
+    private const string BoxSerial = "P102030-251105-017";
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+    private readonly ViewUnit unit;
+
+    public DeviceViewTests(ViewUnit unit)
+    {
+        this.unit = unit;
+        // The provider MauiApp builds does not check scopes (the singleton DbLogger takes the scoped
+        // product config service); bUnit's does.
+        Services.UseServiceProviderFactory(new DefaultServiceProviderFactory());
+    }
+
+    private IDeviceClient Client => Services.GetRequiredService<IDeviceClientFactory>().CreateClient(17000);
+
+    /// <summary>
+    /// Finds the unit on this class's own port, as the connect page does, and opens the service page
+    /// for a stored project, as the project page leaves it.
+    /// </summary>
+    private async Task<IRenderedComponent<ServicePage>> OpenServicePage()
+    {
+        AppState.NornetixBoxSerial = BoxSerial;
+        Services.GetRequiredService<IProjectService>().StoreProject(new ProjectDetails { ProjectReference = "Ref", Street = "Main", HouseNumber = "1", PostalCode = "1000", City = "Brussels", Country = "BE", NornetixBoxSerialNumber = BoxSerial });
+        AppState.DiscoveredDevice = await Services.GetRequiredService<ITerminalDeviceDiscoveryService>().DiscoverDeviceAsync(BoxSerial, [ViewUnit.LinkName], CancellationToken.None);
+        var cut = Render<ServicePage>();
+        cut.WaitForElement(".nodesettings-card", Wait);
+        return cut;
+    }
+
+    private static void ClickNode(IRenderedComponent<ServicePage> cut, int nodeId)
+    {
+        cut.FindAll(".nodeContent").Single(node => node.TextContent.Contains($"({nodeId})")).Click();
+        // The node is marked busy while it loads, selected once its cards are in.
+        cut.WaitForAssertion(() => Assert.Contains($"({nodeId})", cut.Find("li:not([disabled]) > .nodeContent.selected").TextContent), Wait);
+        cut.WaitForElement(".nodesettings-card", Wait);
+    }
+
+    [Fact]
+    public async Task ServicePage_StoresTheInitialSnapshot_AndRestoresTheVisitAfterARefresh()
+    {
+        var cut = await OpenServicePage();
+
+        var intervention = AppState.Intervention!;
+        using var snapshot = JsonDocument.Parse(intervention.InitialSnapshot!);
+        Assert.Equal(BoxSerial, snapshot.RootElement.GetProperty("systemInfo").GetProperty("boxSerial").GetString());
+        Assert.Equal([1, 2, 3, 4], snapshot.RootElement.GetProperty("nodeInfos").EnumerateArray().Select(node => node.GetProperty("nodeId").GetInt32()).Order());
+        Assert.Equal(4, snapshot.RootElement.GetProperty("nodeConfigs").GetArrayLength());
+        using (var db = Services.GetRequiredService<IDbContextFactory<AppDbContext>>().CreateDbContext())
+            Assert.Equal(intervention.InitialSnapshot, db.Interventions.Find(intervention.Id)?.InitialSnapshot);
+
+        // A refresh finds the port closed and the visit under way: it reconnects and resumes it.
+        var commandService = Services.GetRequiredService<ITerminalCommandService>();
+        commandService.CloseDeviceConnection();
+        cut.Dispose();
+        Render<ServicePage>().WaitForElement(".nodesettings-card", Wait);
+
+        Assert.True(commandService.IsDeviceConnected);
+        Assert.Same(intervention, AppState.Intervention);
+        Assert.Null(AppState.ErrorMessage);
+    }
+
+    [Fact]
+    public async Task InterventionView_ShowsTreeBoxNodeAndSettings_RefreshRereadsTheUnit()
+    {
+        var cut = await OpenServicePage();
+
+        // Component tree: every node with its icon; the box has a warning, the valve an error.
+        var nodes = cut.FindAll(".nodeContent");
+        Assert.Equal(4, nodes.Count);
+        Assert.All(nodes, node => Assert.False(string.IsNullOrEmpty(node.QuerySelector("img")!.GetAttribute("src"))));
+        string Status(int nodeId) => nodes.Single(node => node.TextContent.Contains($"({nodeId})")).QuerySelector(".node-status-icon img[title]")?.GetAttribute("src") ?? "";
+        Assert.Equal(("icons/Warning.svg", "", "icons/Error.svg"), (Status(1), Status(2), Status(4)));
+
+        // Box info: image, description, the unit's errors and parameters.
+        var box = cut.FindComponent<SystemView>();
+        Assert.StartsWith("images/master/", box.Find(".info-image img").GetAttribute("src"));
+        Assert.Contains("[Node 4] E0323.05", box.Markup);
+        Assert.Contains("COMFORT", box.Markup);
+        Assert.Contains("21.5", box.Markup);
+        string boxDescription = box.FindAll(".info-table td")[0].TextContent;
+
+        // Node info and settings follow the node chosen in the tree.
+        ClickNode(cut, 2);
+        Assert.Contains("650", cut.FindComponent<NodeInfoView>().Markup);
+        Assert.Contains("CO2 setpoint", cut.FindComponent<SettingsView>().Markup);
+        Assert.Empty(cut.FindComponents<SystemActionsView>());
+
+        int received = unit.Received.Count;
+        await cut.Find(".treeview-refresh").ClickAsync(new MouseEventArgs());
+        cut.WaitForAssertion(() => Assert.Contains(unit.Received.Skip(received), line => line.StartsWith("network")), Wait);
+        cut.WaitForElement(".nodesettings-card", Wait);
+        Assert.Equal(4, cut.FindAll(".nodeContent").Count);
+        Assert.Null(AppState.ErrorMessage);
+        Assert.NotEqual("n/a", boxDescription);
+    }
+
+    [Theory]
+    [InlineData(1, "Ventilation.Ctrl.FlowLvlMan1", 5, "Enter", true)]
+    [InlineData(1, "Ventilation.Ctrl.FlowLvlMan1", 5, "Escape", false)]
+    [InlineData(1, "Ventilation.Ctrl.FlowLvlMan1", 5000, "Enter", false)]
+    [InlineData(2, "Sensor.Co2SetPoint", 50, "NumpadEnter", true)]
+    public async Task ConfigParameterView_SavesAValidEditToTheUnit_CancelAndOutOfRangeLeaveIt(int nodeId, string apiBody, long step, string key, bool saved)
+    {
+        var cut = await OpenServicePage();
+        if (nodeId != 1)
+            ClickNode(cut, nodeId);
+        async Task<long> UnitValue() => Convert.ToInt64(nodeId == 1
+            ? (await Client.GetSystemConfigAsync()).GetApiParameter(apiBody)!.Value
+            : (await Client.GetNodeConfigAsync(nodeId)).GetApiParameter(apiBody)!.Value);
+        long before = await UnitValue();
+        var row = cut.FindComponents<ConfigParameterView>().Single(view => view.Instance.LocalizedParameter.ApiBody == apiBody);
+
+        row.Find("img[title='Edit value']").Click();
+        row.Find("input").Input((before + step).ToString());
+        row.Find("input").KeyDown(new KeyboardEventArgs { Code = key });
+
+        long expected = saved ? before + step : before;
+        if (saved)
+            cut.WaitForAssertion(() => Assert.StartsWith(nodeId == 1 ? "System config updated" : "Node config updated", AppState.StatusMessage), Wait);
+        row.WaitForAssertion(() => Assert.Equal(expected.ToString(), row.Find(".param-input").TextContent.Trim()), Wait);
+        Assert.Empty(row.FindAll("input"));
+        Assert.Equal(expected, await UnitValue());
+        Assert.Null(AppState.ErrorMessage);
+    }
+
+    [Fact]
+    public async Task ActionViews_RebootTheBox_AndIdentifyAndRebootANode()
+    {
+        var cut = await OpenServicePage();
+        var commandService = Services.GetRequiredService<ITerminalCommandService>();
+        long boots = Convert.ToInt64((await Client.GetNodeInfoAsync(2)).GetApiParameter("General.BootCtr")!.Value);
+        int received = unit.Received.Count;
+
+        await cut.FindAll(".nodesettings-action-button").Single(button => button.TextContent == "Restart box").ClickAsync(new MouseEventArgs());
+        Assert.Equal("System Action 'RebootBox' executed successfully", AppState.StatusMessage);
+        Assert.True(commandService.IsDeviceConnected);
+
+        ClickNode(cut, 2);
+        foreach (string action in new[] { "Identify on", "Identify off", "Restart component" })
+        {
+            await cut.FindAll(".nodesettings-action-button").Single(button => button.TextContent == action).ClickAsync(new MouseEventArgs());
+            Assert.Null(AppState.ErrorMessage);
+        }
+
+        Assert.Equal(["reset", "nodeshow 2 1", "nodeshow 2 0", "nodereset 2"], unit.Received.Skip(received).Where(line => line.Split(' ')[0] is "nodeshow" or "nodereset" or "reset"));
+        Assert.Equal(boots + 1, (await Client.GetNodeInfoAsync(2)).GetApiParameter("General.BootCtr")?.Value);
+    }
+}
