@@ -1,6 +1,7 @@
 using System.IO.Ports;
 using IXRORA.Terminal.Factories;
 using IXRORA.Terminal.Models;
+using Microsoft.Extensions.Logging;
 
 namespace IXRORA.Terminal
 {
@@ -14,6 +15,8 @@ namespace IXRORA.Terminal
         private string? _portName;
 
         public bool IsDeviceConnected => _serialPort?.IsOpen == true;
+
+        public ILogger? Logger { get; set; }
 
         public Task OpenDeviceConnectionAsync(string portName, CancellationToken cancellationToken = default)
         {
@@ -68,6 +71,7 @@ namespace IXRORA.Terminal
                             serialPort.DiscardInBuffer();
                             await terminalService.WriteCommand(serialPort, command, token);
                             output = await terminalService.ReadCommandOutput(serialPort, token);
+                            Logger?.LogInformation("{CommandLine}{NewLine}{Output}", commandLine, Environment.NewLine, output);
                         }
 
                         IEnumerable<ITerminalDeviceParameter> parameters = command.ParseTerminalOutput(output);

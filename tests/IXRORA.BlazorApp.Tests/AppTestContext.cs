@@ -32,6 +32,9 @@ public abstract class AppTestContext : BunitContext
         foreach (var service in builder.Services)
             Services.Add(service);
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // The provider MauiApp builds does not check scopes (the singleton DbLogger takes the scoped
+        // product config service); bUnit's does.
+        Services.UseServiceProviderFactory(new DefaultServiceProviderFactory());
     }
 
     protected ApplicationState AppState => Services.GetRequiredService<ApplicationState>();

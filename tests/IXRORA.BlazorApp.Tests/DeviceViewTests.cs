@@ -56,9 +56,6 @@ public class DeviceViewTests : AppTestContext, IClassFixture<ViewUnit>
     public DeviceViewTests(ViewUnit unit)
     {
         this.unit = unit;
-        // The provider MauiApp builds does not check scopes (the singleton DbLogger takes the scoped
-        // product config service); bUnit's does.
-        Services.UseServiceProviderFactory(new DefaultServiceProviderFactory());
     }
 
     private IDeviceClient Client => Services.GetRequiredService<IDeviceClientFactory>().CreateClient(17000);

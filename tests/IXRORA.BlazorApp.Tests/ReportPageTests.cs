@@ -7,6 +7,7 @@ using IXRORA.BlazorApp.Components.Pages;
 using IXRORA.Common.Models;
 using IXRORA.DeviceClient.Models;
 using IXRORA.Storage;
+using IXRORA.Storage.Logging;
 using IXRORA.Storage.Models;
 using IXRORA.Storage.Options;
 using IXRORA.Terminal.Models;
@@ -66,6 +67,9 @@ public class ReportPageTests : AppTestContext
             (AppState.NornetixBoxSerial, AppState.Project, AppState.Intervention) = (Serial, project, intervention);
             AppState.DiscoveredDevice = new DiscoveredDevice { PortName = Link, ProductId = 17000 };
             await Services.GetRequiredService<ITerminalCommandService>().OpenDeviceConnectionAsync(Link);
+            // As the service page does: the terminal's traffic goes to the intervention's log.
+            var dbLogger = Services.GetRequiredService<DbLogger>();
+            (dbLogger.Intervention, Services.GetRequiredService<ITerminalCommandService>().Logger) = (intervention, dbLogger);
             var cut = Render<ReportPage>();
 
             cut.WaitForElement("#reportMessage").Input("Filter replaced");
@@ -78,6 +82,7 @@ public class ReportPageTests : AppTestContext
                     .Count(r => r.ReportMessage == "Filter replaced" && r.Intervention!.FinalSnapshot!.Contains("RS2511050017")));
             Assert.Equal(online, cloudLog.Any(line => line.Contains("/interventionReport -> 200")));
             Assert.Equal(online, cloudLog.Any(line => line.Contains("fileName=final.json -> 200")));
+            Assert.Equal(online, cloudLog.Any(line => line.Contains("fileName=TerminalLog.txt -> 200")));
             cut.Find(".modal-body button").Click();
             Assert.EndsWith("/start", Navigation.Uri);
         }

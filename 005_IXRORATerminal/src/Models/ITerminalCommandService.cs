@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 
 namespace IXRORA.Terminal.Models
 {
@@ -11,6 +12,11 @@ namespace IXRORA.Terminal.Models
     public interface ITerminalCommandService : IDisposable
     {
         bool IsDeviceConnected { get; }
+
+        /// <summary>
+        /// Receives each command line sent and the reply read from the unit, when set.
+        /// </summary>
+        ILogger? Logger { get; set; }
 
         Task OpenDeviceConnectionAsync(string portName, CancellationToken cancellationToken = default);
 

@@ -59,6 +59,8 @@ public class ServicePage : ComponentBase
         if (AppState.DiscoveredDevice?.ProductId is int productId)
         {
             DeviceClient = ClientFactory.CreateClient(productId);
+            // The terminal's traffic is kept with the intervention, for the report's terminal log.
+            CommandService.Logger = DbLogger;
 
             // Connect to the device if this page is loaded after clicking refresh or accessing it directly
             if (!CommandService.IsDeviceConnected)
@@ -97,6 +99,7 @@ public class ServicePage : ComponentBase
     private async Task RestoreIntervention()
     {
         SpinnerMessage = "UI_Intervention_Restoring";
+        DbLogger.Intervention = Intervention;
         // Called mid-initialisation so the new spinner message renders before the slow device
         // reads.
         StateHasChanged();
@@ -130,6 +133,7 @@ public class ServicePage : ComponentBase
         // The intervention is created before the device is read, so a failed read still leaves it
         // set in the shared state.
         Intervention = ProjectService.CreateIntervention(boxSerial);
+        DbLogger.Intervention = Intervention;
 
         SpinnerMessage = "UI_Intervention_CreatingSnapshot";
         StateHasChanged();

@@ -3,6 +3,7 @@ using IXRORA.BlazorApp.Components.Forms;
 using IXRORA.BlazorApp.Components.Shared;
 using IXRORA.Common;
 using IXRORA.Storage;
+using IXRORA.Storage.Logging;
 using IXRORA.Storage.Models;
 using IXRORA.Terminal.Models;
 using Microsoft.AspNetCore.Components;
@@ -24,6 +25,9 @@ public class StartPage : LocalizedComponentBase, IDisposable
     [Inject]
     private IProjectService ProjectService { get; set; } = null!;
 
+    [Inject]
+    private DbLogger DbLogger { get; set; } = null!;
+
     private UpdateAvailableModal? UpdateModal { get; set; } = null;
     private Revision? NewAppVersion { get; set; }
     private bool IsLoadingFinished { get; set; } = false;
@@ -42,6 +46,8 @@ public class StartPage : LocalizedComponentBase, IDisposable
 
         TerminalCommandService.CloseDeviceConnection();
         ApplicationState.Reset();
+        // The visit is over: the terminal log belongs to no intervention until the next one.
+        DbLogger.Intervention = null;
 
         // Captured before uploading so progress can be shown as position out of the starting
         // total.
