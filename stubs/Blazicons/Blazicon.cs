@@ -1,4 +1,4 @@
-// Stand-in for Blazicons' Blazicon component and its icons (package not served): every icon draws a blank placeholder.
+// Stand-in for Blazicons' Blazicon component and its icons (package not served): every icon draws a blank placeholder, a filled square of its size and colour.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
@@ -28,6 +28,10 @@ namespace Blazicons
             builder.AddAttribute(3, "height", svg.Size);
             builder.AddAttribute(4, "fill", svg.Color);
             builder.AddMultipleAttributes(5, Attributes);
+            builder.OpenElement(6, "rect");
+            builder.AddAttribute(7, "width", "16");
+            builder.AddAttribute(8, "height", "16");
+            builder.CloseElement();
             builder.CloseElement();
         }
     }
