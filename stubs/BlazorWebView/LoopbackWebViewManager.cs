@@ -17,7 +17,11 @@ internal sealed class LoopbackWebViewManager : WebViewManager
             const ws = new WebSocket("ws" + location.origin.slice(4) + "/_webview"), queue = [];
             let receive;
             ws.onopen = () => queue.splice(0).forEach(m => ws.send(m));
-            ws.onmessage = e => receive(e.data);
+            // A navigation out of the app opens outside its page, as the platform webview hands it to the system browser.
+            ws.onmessage = e => {
+                const [, uri] = e.data.startsWith('__bwv:["Navigate",') ? JSON.parse(e.data.slice(6)) : [];
+                /^https?:/i.test(uri) && !uri.startsWith(document.baseURI) ? window.open(uri, "_blank") : receive(e.data);
+            };
             window.external = { sendMessage: m => ws.readyState === 1 ? ws.send(m) : queue.push(m), receiveMessage: f => receive = f };
             document.addEventListener("DOMContentLoaded", () => document.querySelector("script[autostart=false]") && Blazor.start());
         })();</script>
