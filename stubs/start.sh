@@ -7,8 +7,6 @@ set -e
 cd "$(dirname "$0")/.."
 port=${1:-5080}
 for project in CloudStandIn DeviceSimulator MauiHost; do dotnet build "stubs/$project" -nologo -v q; done
-# On Linux this ends with exit code 4 (OpenSSL's folder is left alone), yet .NET's own root store trusts the certificate.
-dotnet dev-certs https --trust > /dev/null 2>&1 || true
 trap 'kill $(jobs -p) 2> /dev/null' EXIT
 (cd stubs/CloudStandIn/bin/Debug/net10.0 && exec dotnet CloudStandIn.dll) &
 dotnet stubs/DeviceSimulator/bin/Debug/net10.0/DeviceSimulator.dll &

@@ -178,14 +178,15 @@ public class DeviceViewTests : AppTestContext, IClassFixture<ViewUnit>
         long boots = Convert.ToInt64((await Client.GetNodeInfoAsync(2)).GetApiParameter("General.BootCtr")!.Value);
         int received = unit.Received.Count;
 
-        await cut.FindAll(".nodesettings-action-button").Single(button => button.TextContent == "Restart box").ClickAsync(new MouseEventArgs());
+        // Found and clicked in one dispatch: the page may still re-render in between.
+        await cut.InvokeAsync(() => cut.FindAll(".nodesettings-action-button").Single(button => button.TextContent == "Restart box").ClickAsync(new MouseEventArgs()));
         Assert.Equal("System Action 'RebootBox' executed successfully", AppState.StatusMessage);
         Assert.True(commandService.IsDeviceConnected);
 
         ClickNode(cut, 2);
         foreach (string action in new[] { "Identify on", "Identify off", "Restart component" })
         {
-            await cut.FindAll(".nodesettings-action-button").Single(button => button.TextContent == action).ClickAsync(new MouseEventArgs());
+            await cut.InvokeAsync(() => cut.FindAll(".nodesettings-action-button").Single(button => button.TextContent == action).ClickAsync(new MouseEventArgs()));
             Assert.Null(AppState.ErrorMessage);
         }
 

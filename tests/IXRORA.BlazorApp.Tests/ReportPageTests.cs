@@ -84,7 +84,7 @@ public class ReportPageTests : AppTestContext
             Assert.Equal(online, cloudLog.Any(line => line.Contains("fileName=final.json -> 200")));
             Assert.Equal(online, cloudLog.Any(line => line.Contains("fileName=TerminalLog.txt -> 200")));
             cut.Find(".modal-body button").Click();
-            Assert.EndsWith("/start", Navigation.Uri);
+            cut.WaitForAssertion(() => Assert.EndsWith("/start", Navigation.Uri));
         }
         finally
         {

@@ -99,7 +99,7 @@ public class ShellTests : AppTestContext
             cut.WaitForAssertion(() => Assert.EndsWith("cloudonline.svg", cut.Find(".cloud-status-icon").GetAttribute("src")), TimeSpan.FromSeconds(10));
             Assert.DoesNotContain("queue-count-offline", cut.Find(".queue-count").ClassName);
             Assert.DoesNotContain("offline use", cut.Markup);
-            Assert.Null(AppState.StatusMessage);
+            cut.WaitForAssertion(() => Assert.Null(AppState.StatusMessage));
         }
         finally
         {
