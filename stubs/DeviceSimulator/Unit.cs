@@ -136,8 +136,8 @@ class Unit
                 "network" => "node|netw|addr|sub|type|-|comm|par|asso|-|state|remt|tgt|-|pos|sens|ovrl|-|-|-|-|-|err\n" + string.Join("\n", Nodes.Select(n =>
                     $"{n.Id}|{n.Network}|{n.Addr}|0|{n.Type}|0|{n.CommErrors}|{n.Parent}|{n.Asso}|0|{n.State}|{n.TimeRemain}|{n.FlowTgt}|0|{n.Pos}|{n.FlowReqSensor}|{n.FlowOvrl}|0|0|0|0|0|{n.Errors.FirstOrDefault() ?? "-"}")),
                 // Serials are only listed for associated nodes; nodeinfo gives the others.
-                "netwserial" => "id|addr|serial\n" + string.Join("\n", Nodes.Select(n => $"{n.Id}|{n.Addr}|{(n.Asso != 0 ? n.Serial : "-")}")),
-                "netwversion" => "id|addr|version\n" + string.Join("\n", Nodes.Select(n => $"{n.Id}|{n.Addr}|{n.SwVersion}")),
+                "netwserial" => "id|sb|type\n" + string.Join("\n", Nodes.Select(n => $"{n.Id}|{(n.Asso != 0 ? n.Serial : "-")}|{n.Type}")),
+                "netwversion" => "id|sw|type\n" + string.Join("\n", Nodes.Select(n => $"{n.Id}|{n.SwVersion}|{n.Type}")),
                 "commnlinfo" => "COMM NL INFO\nNL Network     :\n" + string.Join("\n", Nodes.Where(n => n.Network == "RF").Select(n =>
                     $"{n.Addr} - 0x{n.RssiN2M:X2} ( {n.Hops} - 0x{n.RssiN2H:X2} )")),
                 "statusmonitorinfo" => "nr|node|code|count|type\n" + string.Join("\n", BoxErrors.Select((e, i) => $"{i + 1}|1|{e.Code}|1|{e.Type}")),
@@ -203,8 +203,8 @@ class Unit
         "Now, The Parameters of RS485 Type are:\n" +
         $"0.  ADDRESS    : {io[0].Value}    [1-253]\n" +
         $"1.  OFFFSET    : {io[1].Value}    [0-1]\n" +
-        $"2.  SPEED      : {Bauds[(long)io[2].Value]} [bps] {io[2].Value} [0-6]\n" +
-        $"3.  PARITY     : {((long)io[4].Value == 1 ? "ON" : "NONE")} {io[3].Value} [0-1]\n" +
+        $"2.  BAUDRATE   : {Bauds[(long)io[2].Value]} [bps] {io[2].Value}<{string.Join(",", Bauds.Select((baud, i) => $"{i}:{baud}"))}>\n" +
+        $"3.  PARITY     : {((long)io[4].Value == 1 ? "ON" : "NONE")} and {io[3].Value}<0:OddParity,1:EvenParity> [Note:StopBit=1=>ON; StopBit=2=>None]\n" +
         $"4.  STOPBIT    : {io[4].Value} [1-2]";
 
     static string NodeInfo(Node n) =>

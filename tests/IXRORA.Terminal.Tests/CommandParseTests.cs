@@ -31,8 +31,8 @@ public class CommandParseTests
         "52:General.NetworkType=VIRT; 52:General.Addr=3; 52:General.SubAddr=1; 52:General.Type=PERILEX; 52:NetworkNornetix.CommErrorCtr=2; " +
         "52:General.Parent=1; 52:General.Asso=0; 52:Ventilation.State=MAN1; 52:Ventilation.TimeStateRemain=15; 52:Ventilation.FlowLvlTgt=; " +
         "52:Ventilation.Pos=50; 52:Ventilation.FlowLvlReqSensor=30; 52:Ventilation.FlowLvlOvrl=; 52:Diag.Errors=E0323.05")]
-    [InlineData(TerminalCommandType.NetwSerial, "", "id|addr|serial\n1|1|RS17\n2| 2 |-", "1:General.SerialBoard=RS17; 2:General.SerialBoard=")]
-    [InlineData(TerminalCommandType.NetwVersion, "", "id|addr|version\n3|3|17220.1.3.2", "3:General.SwVersion=17220.1.3.2")]
+    [InlineData(TerminalCommandType.NetwSerial, "", "id|  sb|        type\n1|RS17|BOX\n2|  -|UCCO2", "1:General.SerialBoard=RS17; 2:General.SerialBoard=")]
+    [InlineData(TerminalCommandType.NetwVersion, "", "id|  sw |        type\n3|17220.1.3.2|UCRH", "3:General.SwVersion=17220.1.3.2")]
     [InlineData(TerminalCommandType.CommNlInfo, "", "COMM NL INFO\nNL Network     :\n2 - 0x3C ( 1 - 0x41 )",
         "2:NetworkNornetix.RssiN2M=60; 2:NetworkNornetix.RssiN2H=65; 2:NetworkNornetix.HopRf=1")]
     [InlineData(TerminalCommandType.StatusMonitorInfo, "", "nr|node|code|count|type\n1|1|0131|1|warning\n2|1|0200|1|-", "Diag.Errors=W0131")]
@@ -71,9 +71,13 @@ public class CommandParseTests
         "5. START TIME : 22:00\n6. TIME STOP 6 ( 6u00) [0:1:23]\n7. CUTOFF REQUEST : 50 [10:5:100]",
         "NightBoost.General.Enable=1[0:1:1]; NightBoost.General.TempStart=24[0:1:60]; NightBoost.General.MonthStop=11[1:1:12]; " +
         "NightBoost.General.TimeStart=1320[0:1:1439]; NightBoost.General.TimeStop=6[0:1:23]; NightBoost.General.FlowLvlReqMax=50[10:5:100]")]
+    [InlineData(TerminalCommandType.NightBoostParaGet, "", "7. CUTOFF REQUEST            : 50", "NightBoost.General.FlowLvlReqMax=50[10:5:100]")]
     [InlineData(TerminalCommandType.ModbusParaGet, "", "Now, The Parameters of RS485 Type are:\n0.  ADDRESS    : 7    [1-253]\n1.  OFFFSET    : 1    [0-1]\n" +
-        "2.  SPEED      : 9600 [bps] 2 [0-6]\n3.  PARITY     : ON 1 [0-1]\n4.  STOPBIT    : 1 [1-2]",
+        "2.  BAUDRATE   : 9600 [bps] 2<0:2400,1:4800,2:9600,3:19200,4:38400,5:57600,6:115200>\n" +
+        "3.  PARITY     : ON and 1<0:OddParity,1:EvenParity> [Note:StopBit=1=>ON; StopBit=2=>None]\n4.  STOPBIT    : 1 [1-2]",
         "General.Modbus.Addr=7[1:1:253]; General.Modbus.Offset=1[0:1:1]; General.Modbus.Speed=2[0:1:6]; General.Modbus.Parity=1[0:1:1]; General.Modbus.StopBits=1[1:1:2]")]
+    [InlineData(TerminalCommandType.ModbusParaGet, "", "2.  BAUDRATE   : 9600 [bps] 0<2400,1:4800,2:9600,3:19200,4:38400,5:57600,6:115200>\n" +
+        "3.  PARITY     : ON and 0<0:OddParity,1:EvenParity> [Note:StopBit=1=>ON; StopBit=2=>None]", "General.Modbus.Speed=0[0:1:6]; General.Modbus.Parity=0[0:1:1]")]
     [InlineData(TerminalCommandType.SettingsParaGet, "", "1. INSTALL COMPLETE : 1\n3. COUNTRY : 32", "General.Setup.Complete=1[1:0:1]; General.Setup.Country=32[32:0:32]")]
     [InlineData(TerminalCommandType.FreezeProtectParaGet, "", "1. HEATER EXTERNAL PRESENT : TRUE", "HeatRecovery.ProtectFrost.HeaterOdaExtPresent=1[0:1:1]")]
     [InlineData(TerminalCommandType.SensorCtrlParaGet, "2", "3. CO2 SETPOINT : 800 ppm [400:50:2000]", "Sensor.Co2SetPoint=800[400:50:2000]")]

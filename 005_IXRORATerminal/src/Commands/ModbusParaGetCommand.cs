@@ -31,18 +31,19 @@ namespace IXRORA.Terminal.Commands
         public static partial Regex OffsetPattern();
         
         /// <summary>
-        /// The bracketed list holds indexes such as 0..6, and the single-digit min and max groups
-        /// take the first and last of them. A list reaching index 10 or more would make max capture
-        /// only its first digit.
+        /// The list in angle brackets holds indexes such as 0..6, and the single-digit min and max
+        /// groups take the first and last of them; a first entry without its index, as in the
+        /// example below, counts as index 0. A list reaching index 10 or more would make max
+        /// capture only its first digit.
         /// </summary>
-        [GeneratedRegex(@"^2\.\s+SPEED[\W]+\d+\s+\[bps\]\W+(?<value>\d+)\W+(?<min>\d)-(?<max>\d)")]
+        [GeneratedRegex(@"^2\.\s+BAUDRATE[\W]+\d+\s+\[bps\]\W+(?<value>\d+)<(?:(?<min>\d):)?\d+[^>]*,(?<max>\d):\d+>")]
         public static partial Regex SpeedPattern();
         
         /// <summary>
-        /// The word after PARITY (e.g. ON) is skipped. The value kept is the index that follows it,
-        /// and its range comes from the bracketed list.
+        /// The two words after PARITY (e.g. ON and) are skipped. The value kept is the index that
+        /// follows them, and its range comes from the list in angle brackets.
         /// </summary>
-        [GeneratedRegex(@"^3\.\s+PARITY[\W]+\w+\W+(?<value>\d+)\W+(?<min>\d)-(?<max>\d)")]
+        [GeneratedRegex(@"^3\.\s+PARITY[\W]+\w+\s+\w+\W+(?<value>\d+)<(?<min>\d):[^>]*,(?<max>\d):\w+>")]
         public static partial Regex ParityPattern();
         
         [GeneratedRegex(@"^4\.\s+STOPBIT[\W]+(?<value>\d+)\W+(?<min>\d)-(?<max>\d)")]
@@ -80,7 +81,7 @@ namespace IXRORA.Terminal.Commands
                 var stopbitMatch = StopbitPattern().Match(line);
 
                 // The patterns are tested in order and each line yields at most one parameter. The
-                // SPEED, PARITY and STOPBIT patterns begin with different digits, so they cannot
+                // BAUDRATE, PARITY and STOPBIT patterns begin with different digits, so they cannot
                 // overlap.
                 if (addressMatch.Success)
                 {
@@ -114,7 +115,7 @@ namespace IXRORA.Terminal.Commands
                     {
                         Name = "General.Modbus.Speed",
                         Value = long.Parse(speedMatch.Groups["value"].Value),
-                        Min = long.Parse(speedMatch.Groups["min"].Value),
+                        Min = speedMatch.Groups["min"].Success ? long.Parse(speedMatch.Groups["min"].Value) : 0,
                         Inc = 1,
                         Max = long.Parse(speedMatch.Groups["max"].Value)
                     });

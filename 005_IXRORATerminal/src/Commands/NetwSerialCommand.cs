@@ -37,8 +37,8 @@ namespace IXRORA.Terminal.Commands;
                     throw new IOException($"{CommandName}: Failed to parse node ID '{lineProps[0]}'");
 
                 // A serial cell with no word character, such as blank or only dashes, is stored as
-                // null. Rows with fewer than three cells throw.
-                string? serialBoard = Regex.IsMatch(lineProps[2], @"\w+") ? lineProps[2] : null;
+                // null.
+                string? serialBoard = Regex.IsMatch(lineProps[1], @"\w+") ? lineProps[1] : null;
 
                 parameters.Add(new TerminalDeviceParameter
                 {

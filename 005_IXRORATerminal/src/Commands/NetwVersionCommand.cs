@@ -35,9 +35,8 @@ namespace IXRORA.Terminal.Commands;
                 if (!int.TryParse(lineProps[0], out int nodeId)) // Line must start with ID
                     throw new IOException($"{CommandName}: Failed to parse node ID '{lineProps[0]}'");
 
-                // A version cell with no word character is stored as null; the third cell must
-                // exist or the row throws.
-                string? serialBoard = Regex.IsMatch(lineProps[2], @"\w+") ? lineProps[2] : null;
+                // A version cell with no word character is stored as null.
+                string? serialBoard = Regex.IsMatch(lineProps[1], @"\w+") ? lineProps[1] : null;
 
                 parameters.Add(new TerminalDeviceParameter
                 {

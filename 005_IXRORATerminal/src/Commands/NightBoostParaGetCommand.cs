@@ -55,7 +55,7 @@ public partial class NightBoostParaGetCommand : AbstractTerminalCommand
     public static partial Regex TimeStartPattern2();
     [GeneratedRegex(@"^6\.\s+STOP\s+TIME\s+:\s+(?<hours>\d+):(?<minutes>\d+)", RegexOptions.IgnoreCase)]
     public static partial Regex TimeStopPattern2();
-    [GeneratedRegex(@"^7\.\s+CUTOFF\s+REQUEST\s+:\s+(?<percent>\d+)\s+\[(?<min>\d+):(?<inc>\d+):(?<max>\d+)\]$")]
+    [GeneratedRegex(@"^7\.\s+CUTOFF\s+REQUEST\s+:\s+(?<percent>\d+)")]
     public static partial Regex FlowLvlReqMax1Pattern2();
     public override TerminalCommandType TerminalCommandType => TerminalCommandType.NightBoostParaGet;
 
