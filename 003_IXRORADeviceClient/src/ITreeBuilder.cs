@@ -25,9 +25,9 @@ public interface ITreeBuilder
     /// <returns></returns>
     public static bool IsChildNode(ComponentTreeNode node, int nodeId)
     {
-        // Depth-first search over descendants only; the node itself does not count when its own id
-        // equals nodeId.
-        if (node.Nodes.Any(n => n.NodeId == nodeId))
+        // Depth-first search over the node and its descendants; the node itself counts when its
+        // own id equals nodeId.
+        if (node.NodeId == nodeId || node.Nodes.Any(n => n.NodeId == nodeId))
             return true;
 
         foreach (ComponentTreeNode childNode in node.Nodes)

@@ -272,8 +272,7 @@ namespace IXRORA.DeviceClient
             var isBoxSensor = (nodeType ?? "").StartsWith("BS");
             var isRfNode = (networkType ?? "").Equals("RF");
             var isWiredNode = (networkType ?? "").Equals("WI");
-            // Here any type that starts with "UCBAT" counts, while the single-node overload
-            // matches "UCBAT" exactly.
+            // Any type that starts with "UCBAT" counts.
             var isUcBat = (nodeType ?? "").StartsWith("UCBAT");
             var isWeatherStation = (nodeType ?? "").Equals("WXSENSOR");
 
@@ -381,9 +380,7 @@ namespace IXRORA.DeviceClient
             var isBoxSensor = (nodeType ?? "").StartsWith("BS");
             var isRfNode = (networkType ?? "").Equals("RF");
             var isWiredNode = (networkType ?? "").Equals("WI");
-            // Exact match on "UCBAT", unlike the StartsWith check in the other overload, so
-            // variants such as UCBAT-suffixed types are queried here.
-            var isUcBat = (nodeType ?? "").Equals("UCBAT");
+            var isUcBat = (nodeType ?? "").StartsWith("UCBAT");
             var isWeatherStation = (nodeType ?? "").Equals("WXSENSOR");
             
             terminalParameters.AddRange(networkCmdResult.Where(p => p.Key.Equals(nodeId)));
@@ -1050,15 +1047,16 @@ namespace IXRORA.DeviceClient
             {
                 int currentNodeId = nodeId;
                 int nextNodeIdInChain;
-                // Follows General.Asso links until a node reports 0 or points to itself; that last
-                // node's state is copied onto the starting node. For example, with 5 -> 3 -> 0,
-                // node 5 gets node 3's Ventilation.State and TimeStateRemain. A cycle of two or
-                // more distinct nodes never ends this loop.
+                var visitedNodeIds = new HashSet<int> { nodeId };
+                // Follows General.Asso links until a node reports 0 or points to itself or to a
+                // node already passed; that last node's state is copied onto the starting node. For
+                // example, with 5 -> 3 -> 0, node 5 gets node 3's Ventilation.State and
+                // TimeStateRemain; with 5 -> 3 -> 4 -> 3, node 5 gets node 4's.
                 while (true)
                 {
                     nextNodeIdInChain = currentNodeId;
                     currentNodeId = terminalDeviceParameters.GetParameterValue<int>(nextNodeIdInChain, "General.Asso");
-                    if (currentNodeId == 0 || currentNodeId == nextNodeIdInChain)
+                    if (currentNodeId == 0 || !visitedNodeIds.Add(currentNodeId))
                         break;
                 }
 

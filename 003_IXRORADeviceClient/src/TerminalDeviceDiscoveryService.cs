@@ -146,7 +146,7 @@ namespace IXRORA.DeviceClient
                 {
                     // Any failure, including the per-port timeout, only skips this port;
                     // cancellation of the caller's token is caught here too, and the next loop
-                    // check rethrows it.
+                    // check, or the one after the last port, rethrows it.
                     logger.LogInformation("Port {port} is not a valid port", portName);
                     // Do nothing, this port is not a valid port
                 }
@@ -157,6 +157,8 @@ namespace IXRORA.DeviceClient
                     terminalCommandService.CloseDeviceConnection();
                 }
             }
+
+            cancellationToken.ThrowIfCancellationRequested();
 
             // The sort puts units with a box serial before units without; relative order within
             // each group is not guaranteed, since List.Sort is not stable.

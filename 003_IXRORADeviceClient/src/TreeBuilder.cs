@@ -28,7 +28,7 @@ public class TreeBuilder : ITreeBuilder
             new[]
             {
                 "Type", "Parent", "Asso", "NetworkType", "Errors", "CommErrorCtr", "Addr", "HopRf",
-                "RssiN2M", "RssiN2H"
+                "RssiN2M", "RssiN2H", "SubType"
             }, cancellationToken);
         foreach (NodeInfo node in infoNodes)
         {
@@ -39,8 +39,6 @@ public class TreeBuilder : ITreeBuilder
             int assocId = Convert.ToInt32(node.GetApiParameter("General.Asso")?.Value);
             string nodeType = $"{node.GetApiParameter("General.Type")?.Value}";
             string networkType = $"{node.GetApiParameter("General.NetworkType")?.Value}";
-            // SubType is read although it is not in the requested list above, so it stays 0 unless
-            // the client returns it anyway.
             int nodeSubTypeId = Convert.ToInt32(node.GetApiParameter("General.SubType")?.Value);
             int commErrorCount = Convert.ToInt32(node.GetApiParameter("NetworkNornetix.CommErrorCtr")?.Value);
             int addr = Convert.ToInt32(node.GetApiParameter("General.Addr")?.Value);

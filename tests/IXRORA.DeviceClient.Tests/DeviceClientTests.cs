@@ -14,6 +14,7 @@ using IXRORA.Terminal.Configuration;
 using IXRORA.Terminal.Factories;
 using IXRORA.Terminal.Models;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace IXRORA.DeviceClient.Tests;
 
@@ -211,6 +212,47 @@ public class DeviceClientTests(UnitFixture unit) : IClassFixture<UnitFixture>
         Assert.True(nodes.Values.All(node => node.IsValidTreeLocation));
         Assert.Equal((true, false), (tree.Status.IsWarning, tree.Status.IsError));
         Assert.Equal((false, false, true), (nodes[2].Status.IsError, nodes[3].Status.IsError, nodes[4].Status.IsError));
+        Assert.Equal<(int?, int?, int?, int?)>((1, 1, 1, 0), (tree.SubTypeId, nodes[2].SubTypeId, nodes[3].SubTypeId, nodes[4].SubTypeId));
+    }
+
+    /// <summary>Answers every command with the same reply, without a port.</summary>
+    private sealed class ReplyingCommandService(string reply) : ITerminalCommandService
+    {
+        public bool IsDeviceConnected => true;
+        public ILogger? Logger { get; set; }
+        public Task OpenDeviceConnectionAsync(string portName, CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public void CloseDeviceConnection() { }
+        public Task ResetDeviceConnectionAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task<IEnumerable<ITerminalDeviceParameter>> ProcessCommandAsync(ITerminalCommand command, int retryCount, CancellationTokenSource cts) =>
+            Task.FromResult(command.ParseTerminalOutput(reply));
+        public void Dispose() { }
+    }
+
+    [Fact]
+    public async Task NetworkStates_NodesAssociatedWithEachOther_AreStillRead()
+    {
+        const string network = "node|netw|addr|sub|type|-|comm|par|asso|-|state|remt|tgt|-|pos|sens|ovrl|-|-|-|-|-|err\n" +
+            "1|VIRT|1|0|BOX|0|0|0|0|0|AUTO|0|20|0|0|0|0|0|0|0|0|0|-\n2|RF|2|0|UCCO2|0|0|1|3|0|MAN1|15|20|0|0|30|0|0|0|0|0|0|-\n" +
+            "3|RF|3|0|UCRH|0|0|1|2|0|AUTO|0|20|0|0|10|0|0|0|0|0|0|-";
+        var client = (TerminalDeviceClient)new DeviceClientFactory(unit.Get<ILogger<IDeviceClient>>(), unit.Get<ITerminalCommandFactory>(),
+            new ReplyingCommandService(network), unit.Get<IProductConfigService>(), unit.Get<IApiRuleService>(), unit.Get<IErrorConversionService>()).CreateClient(17000);
+
+        var states = await Task.Run(() => client.GetNetworkCommandResult("info/nodes", "GET", [], [], [], CancellationToken.None)).WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal([1, 2, 3], states.Where(p => p.Name == "Ventilation.State").Select(p => p.Key!.Value).Order());
+    }
+
+    [Fact]
+    public void LocalizedViewParameter_OffsetShiftsTheBoundsNotTheStep()
+    {
+        var parameter = new LocalizedViewParameter
+        {
+            LocalizedName = "Temperature",
+            ViewParameter = new() { ApiPath = "config", ApiBody = "Sensor.Temp", ApiType = "numeric", ValueFactor = 0.5, ValueOffset = -10 },
+            ApiParameter = new() { Min = 20, Inc = 2, Max = 100 }
+        };
+
+        Assert.Equal<(double?, double?, double?)>((0, 1, 40), (parameter.Minimum, parameter.Increment, parameter.Maximum));
     }
 
     [Theory]

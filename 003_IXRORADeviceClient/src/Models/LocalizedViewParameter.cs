@@ -238,7 +238,7 @@ public class LocalizedViewParameter
     /// </summary>
     public double? Increment
     {
-        get => ApiParameter.Inc != null ? ApiParameter.Inc * ValueFactor + ValueOffset : null;
+        get => ApiParameter.Inc != null ? ApiParameter.Inc * ValueFactor : null;
     }
 
     /// <summary>
