@@ -128,10 +128,13 @@ public class AuthenticationService : IAuthenticationService
 
             throw new UnauthorizedAccessException(ex.Message);
         }
-        catch
+        catch (Exception ex)
         {
             // Any other failure, such as no network, tries the cached account instead and throws
-            // only if that also fails.
+            // only if that also fails. With no account cached, the failure's own message is thrown.
+            if (await FetchSignedInUserFromCache() is null)
+                throw new UnauthorizedAccessException(ex.Message, ex);
+
             await SignInWithoutCloudAsync();
         }
     }

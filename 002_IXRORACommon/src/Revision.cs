@@ -30,21 +30,21 @@ namespace IXRORA.Common
             return $"{Major}.{Minor}.{Micro}";
         }
 
-        public bool IsLowerVersionThan(Revision other) => CompareTo(other) > 0;
-        public bool IsHigherVersionThan(Revision other) => CompareTo(other) < 0;
+        public bool IsLowerVersionThan(Revision other) => CompareTo(other) < 0;
+        public bool IsHigherVersionThan(Revision other) => CompareTo(other) > 0;
 
         public int CompareTo(Revision? otherVersion)
         {
-            if (otherVersion == null) return -1;
+            if (otherVersion == null) return 1;
 
             if (!otherVersion.Major.Equals(Major))
-                return otherVersion.Major.CompareTo(Major);
+                return Major.CompareTo(otherVersion.Major);
 
             if (!otherVersion.Minor.Equals(Minor))
-                return otherVersion.Minor.CompareTo(Minor);
+                return Minor.CompareTo(otherVersion.Minor);
 
             if (!otherVersion.Micro.Equals(Micro))
-                return otherVersion.Micro.CompareTo(Micro);
+                return Micro.CompareTo(otherVersion.Micro);
 
             return 0;
         }

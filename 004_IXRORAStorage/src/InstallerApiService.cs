@@ -134,8 +134,9 @@ public class InstallerApiService : IInstallerApiService
                 // 2/3.
                 _logger.LogInformation("Retry {name} - attempt {i}/{count}", nameof(GetProjectByNornetixBoxSerial), i, 3);
             }
-            catch
+            catch (Exception err)
             {
+                _logger.LogError("Retry {name} - attempt {i}/{count}: {err}", nameof(GetProjectByNornetixBoxSerial), i, 3, err.Message);
             }
             i++;
         }

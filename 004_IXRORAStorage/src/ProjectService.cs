@@ -315,6 +315,7 @@ namespace IXRORA.Storage
             // Projects are uploaded before their reports, snapshots and logs.
             await UploadReportProjects(reports);
             int queueCount = ReportQueueCount;
+            List<InterventionReport> uploadedReports = [];
             // Each pass runs the report query again, so reports are read again after the project
             // upload. If any upload throws, nothing is cleaned up and the whole queue stays for
             // the next attempt.
@@ -332,12 +333,13 @@ namespace IXRORA.Storage
                 // Counts down locally after each report so progress shows during the upload. The
                 // real count is read back after the cleanup below.
                 ReportQueueCount = --queueCount;
+                uploadedReports.Add(report);
                 ReportUploaded?.Invoke(report);
             }
 
-            // After every report has uploaded, all local projects, interventions, reports and log
-            // events are deleted, not only the ones tied to the uploaded reports.
-            CleanupReportQueue(context);
+            // After every report has uploaded, only the uploaded reports and what they alone tie to
+            // are deleted; reports saved meanwhile and unfinished interventions stay.
+            CleanupReportQueue(context, uploadedReports);
 
             ReportQueueCount = context.InterventionReports.Count();
         }
@@ -374,13 +376,17 @@ namespace IXRORA.Storage
             }
         }
 
-        public static void CleanupReportQueue(AppDbContext context)
+        public static void CleanupReportQueue(AppDbContext context, List<InterventionReport> uploadedReports)
         {
-            // Static so the caller's context is used, letting it clear everything in one save.
-            context.LogEvents.RemoveRange(context.LogEvents);
-            context.InterventionReports.RemoveRange(context.InterventionReports);
-            context.Interventions.RemoveRange(context.Interventions);
-            context.Projects.RemoveRange(context.Projects);
+            // Static so the caller's context is used, letting it clear the uploaded reports in one
+            // save: their interventions and log events go too, and their projects once no other
+            // intervention is stored for them.
+            List<Guid> interventionIds = uploadedReports.Select(r => r.InterventionId).ToList();
+            context.LogEvents.RemoveRange(uploadedReports.SelectMany(r => r.Intervention!.LogEvents));
+            context.InterventionReports.RemoveRange(uploadedReports);
+            context.Interventions.RemoveRange(uploadedReports.Select(r => r.Intervention!));
+            context.Projects.RemoveRange(uploadedReports.Select(r => r.Project!).Distinct()
+                .Where(p => !context.Interventions.Any(i => i.ProjectDetailsId == p.Id && !interventionIds.Contains(i.Id))));
 
             context.SaveChanges();
         }

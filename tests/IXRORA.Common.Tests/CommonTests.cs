@@ -17,12 +17,13 @@ public class CommonTests
         var revision = new Revision(version);
         Assert.Equal(isLower, revision.IsLowerVersionThan(new Revision(other)));
         Assert.Equal(!isLower, revision.IsHigherVersionThan(new Revision(other)));
+        Assert.Equal(isLower ? -1 : 1, revision.CompareTo(new Revision(other)));
         Assert.Equal(new Revision(version.Split('-')[0]), revision);
         Assert.Throws<ArgumentException>(() => new Revision("v1.2"));
     }
 
     [Fact]
-    public async Task TaskQueue_RunsInOrder_AndGoesOnAfterAFailure()
+    public async Task TaskQueue_RunsInOrder_AndGoesOnAfterAFailureAndARestart()
     {
         var queue = new TaskQueue.TaskQueue(NullLogger<ITaskQueue>.Instance);
         var done = new List<int>();
@@ -36,7 +37,15 @@ public class CommonTests
         await queue.StopAsync();
         await running.WaitAsync(TimeSpan.FromSeconds(10));
 
-        Assert.Equal([1, 3], done);
+        // Work queued while stopped runs once the queue starts again.
+        var restarted = new TaskCompletionSource();
+        await queue.EnqueueAsync(_ => { done.Add(4); restarted.SetResult(); return ValueTask.CompletedTask; }, default);
+        running = Task.Run(queue.StartAsync);
+        await restarted.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await queue.StopAsync();
+        await running.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal([1, 3, 4], done);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json.Nodes;
 using IXRORA.Authentication;
 using IXRORA.Authentication.Configuration;
@@ -27,6 +28,15 @@ public class StorageTests
     {
         public event Action? OnNetworkChange { add { } remove { } }
         public void RegisterContext(SynchronizationContext synchronizationContext) { }
+    }
+
+    /// <summary>
+    /// A cloud that knows no project and takes every upload.
+    /// </summary>
+    private sealed class AcceptingCloud : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(request.Method == HttpMethod.Get ? HttpStatusCode.NotFound : HttpStatusCode.OK));
     }
 
     /// <summary>
@@ -127,6 +137,32 @@ public class StorageTests
     }
 
     [Fact]
+    public async Task UploadQueue_RemovesWhatItUploaded_AnotherBoxsUnfinishedVisitStays()
+    {
+        using var services = NewStorage();
+        var api = ActivatorUtilities.CreateInstance<InstallerApiService>(services, new HttpClient(new AcceptingCloud()));
+        var projects = ActivatorUtilities.CreateInstance<ProjectService>(services, api);
+        var systemInfo = new SystemInfo("BOX", "Standard", Serial, []);
+        foreach (var serial in new[] { Serial, "RS0000000002" })
+        {
+            var project = await projects.GetProjectByNornetixBoxSerial(serial);
+            (project.ProjectReference, project.Street, project.HouseNumber, project.PostalCode, project.City, project.Country) =
+                ("P-1", "Main Street", "1", "1000", "Brussels", "BE");
+            projects.StoreProject(project);
+            projects.StoreInitialSnapshot(projects.CreateIntervention(serial), systemInfo, new SystemConfig(), [new NodeInfo(2)], [new NodeConfig(2)], serial, "IXRORA", "2.1.0", "1.0.0");
+        }
+        var finished = projects.GetUnfinishedInterventionForProject(Serial)!;
+        projects.SaveReport(new InterventionReport { InterventionId = finished.Id, ProjectDetailsId = finished.ProjectDetailsId, ReportMessage = "Filter replaced" });
+        projects.StoreFinalSnapshot(finished, systemInfo, new SystemConfig(), [new NodeInfo(2)], [new NodeConfig(2)], Serial, "IXRORA", "2.1.0", "1.0.0");
+
+        await projects.UploadQueue();
+
+        using (var context = new AppDbContext())
+            Assert.Equal((1, 1, 0), (context.Projects.Count(), context.Interventions.Count(), context.InterventionReports.Count()));
+        Assert.NotNull(projects.GetUnfinishedInterventionForProject("RS0000000002")?.InitialSnapshot);
+    }
+
+    [Fact]
     public void ShippedConfiguration_Binds_AndNamesEveryCountryInEveryLocale()
     {
         using var services = NewStorage();
@@ -158,6 +194,7 @@ public class StorageTests
         en["Enums"]!["BoxMode"] = JsonNode.Parse("""{ "0": "Auto", "1": "Manual" }""");
         en["Mappings"]!["BoxModel"] = JsonNode.Parse("""{ "7": "Box 7", "*": "Other box" }""");
         en["RangeMappings"]!["BoxCo2"] = JsonNode.Parse("""[ { "Text": "Good", "Begin": 0, "End": 1000 }, { "Text": "Poor", "Begin": 1000 } ]""");
+        json["ApiConversions"]![0]!["UrlMapping"]!["info"]!["GET"]![0]!["RetryCount"] = 5;
         using (var context = new AppDbContext())
         {
             context.ProductConfigRecords.Add(new ProductConfigRecord { JsonFile = json.ToJsonString() });
@@ -174,6 +211,7 @@ public class StorageTests
 
         Assert.Equal("1.0.1", config.ConfigVersion);
         Assert.Equal(["en", "nl"], config.LocaleMap.Keys);
+        Assert.Equal(5, config.GetApiConversion("Energy").UrlMapping["info"]["GET"][0].RetryCount);
         Assert.Equal(new Dictionary<long, string> { [0] = "Auto", [1] = "Manual" }, config.GetLocalizedEnumeration("en", "BoxMode", new ApiParameter { Value = 1L }));
         Assert.Equal("5", config.GetLocalizedEnumeration("en", "BoxMode", new ApiParameter { Value = 5 })![5]);
         Assert.Null(config.GetLocalizedEnumeration("nl", "BoxMode", new ApiParameter { Value = 1 }));
@@ -181,6 +219,14 @@ public class StorageTests
         Assert.Equal("Other box", config.GetLocalizedMapping("en", "BoxModel", new ApiParameter { Value = 9 })["9"]);
         Assert.Equal(["Good", "Poor", "undefined"], new long[] { 999, 1000, -1 }.Select(v => config.GetRangeMapping("en", "BoxCo2", new ApiParameter { Value = v })!.Text));
         Assert.Null(config.GetRangeMapping("nl", "BoxCo2", new ApiParameter { Value = 1 }));
+    }
+
+    [Fact]
+    public void LocaleComparer_ListedLocalesFirst_ThenTheOthersByName()
+    {
+        var comparer = new LocaleComparer(["nl", "en"]);
+        Assert.Equal((-1, 1, 0), (comparer.Compare("en", "fr"), comparer.Compare("fr", "en"), comparer.Compare("en", "en")));
+        Assert.Equal(["nl", "en", "de", "fr"], new[] { "fr", "en", "de", "nl" }.Order(comparer));
     }
 
     [Theory]

@@ -17,8 +17,7 @@ namespace IXRORA.Common.TaskQueue
 
             var options = new DataflowBlockOptions
             {
-                BoundedCapacity = capacity,
-                CancellationToken = _cts.Token
+                BoundedCapacity = capacity
             };
             _queue = new(options);
         }
@@ -35,7 +34,7 @@ namespace IXRORA.Common.TaskQueue
             _logger.LogInformation("Clearing queue...");
             while (_queue.Count > 0)
             {
-                await DequeueAsync(_cts.Token);
+                await DequeueAsync(CancellationToken.None);
                 _logger.LogInformation("Task removed.");
             }
         }

@@ -21,12 +21,14 @@ public class LocaleComparer : IComparer<string> {
         int index_x = orderedLocales.IndexOf(x);
         int index_y = orderedLocales.IndexOf(y);
 
-        if (index_x == -1) {
-            return 1;
+        // A locale missing from the list ranks after the listed ones; two missing ones keep
+        // ordinal order.
+        if (index_x == -1 || index_y == -1) {
+            return (index_x == index_y) ? string.CompareOrdinal(x, y) : (index_x == -1 ? 1 : -1);
         }
 
-        // Example: with [EN, NL], Compare("EN", "NL") returns -1 and Compare("NL", "EN") returns
-        // 1.
-        return (index_x < index_y) ? -1 : 1;
+        // Example: with [EN, NL], Compare("EN", "NL") returns -1, Compare("NL", "EN") returns 1
+        // and Compare("EN", "EN") returns 0.
+        return index_x.CompareTo(index_y);
     }
 }

@@ -23,7 +23,7 @@ namespace IXRORA.Storage.Options {
         /// <summary>
         /// Number of command retries in case of failure/timeout
         /// </summary>
-        public int RetryCount = 3;
+        public int RetryCount { get; set; } = 3;
         /// <summary>
         /// Serial expected timeout in milliseconds
         /// </summary>
