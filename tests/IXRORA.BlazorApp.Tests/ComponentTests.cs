@@ -11,11 +11,14 @@ using IXRORA.BlazorApp.Components.Forms;
 using IXRORA.BlazorApp.Components.Layout;
 using IXRORA.BlazorApp.Components.Pages;
 using IXRORA.BlazorApp.Components.Shared;
+using IXRORA.Storage;
+using IXRORA.Storage.Models;
 using IXRORA.Storage.Options;
 using Microsoft.AspNetCore.Components;
 using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Storage;
 
 namespace IXRORA.BlazorApp.Tests;
 
@@ -62,6 +65,43 @@ public class ComponentTests : AppTestContext
 
         Assert.Equal("SE", AppState.Project?.Country);
         Assert.EndsWith("/connect", Navigation.Uri);
+    }
+
+    [Theory]
+    [InlineData("P123456-251231-124", "be", "Belgium")]
+    [InlineData("P123456-251231-125", "", "")]
+    public void ProjectDetailsForm_ReadOnly_ShowsTheCountryAsTheEditableFormDoes(string serial, string country, string shown)
+    {
+        Services.GetRequiredService<IProjectService>().StoreProject(new ProjectDetails { NornetixBoxSerialNumber = serial, ProjectReference = "R", Street = "S", HouseNumber = "1", PostalCode = "1000", City = "C", Country = country });
+        AppState.NornetixBoxSerial = serial;
+        var cut = Render<ProjectDetailsForm>(p => p.Add(f => f.IsReadOnly, true));
+
+        cut.WaitForAssertion(() => Assert.Equal(shown, cut.Find("#country").GetAttribute("value")));
+    }
+
+    /// <summary>
+    /// The platform's secure storage with its keystore unavailable.
+    /// </summary>
+    private sealed class UnavailableSecureStorage : ISecureStorage
+    {
+        public Task<string?> GetAsync(string key) => throw new InvalidOperationException("Keystore unavailable");
+        public Task SetAsync(string key, string value) => throw new InvalidOperationException("Keystore unavailable");
+        public bool Remove(string key) => false;
+        public void RemoveAll() { }
+    }
+
+    [Fact]
+    public void LocalizationsView_KeepsThePickedLocaleForTheSession_WhenTheKeystoreIsUnavailable()
+    {
+        typeof(SecureStorage).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [new UnavailableSecureStorage()]);
+        var cut = Render<LocalizationsView>();
+        Assert.True(cut.Find("option[value=en]").HasAttribute("selected"));
+
+        // On the test's own context, which fails the test on an exception leaving an async void
+        // method, as the platform's UI thread ends the app on one.
+        cut.Instance.LocaleChanged(new ChangeEventArgs { Value = "nl" });
+
+        cut.WaitForAssertion(() => Assert.True(cut.Find("option[value=nl]").HasAttribute("selected")));
     }
 
     [Fact]

@@ -143,11 +143,11 @@ public class ConfigParameterView : ComponentBase
         }
         else if (ApiType == "numeric")
         {
-            var numericValue = Convert.ToInt64(NumericValue);
+            var numericValue = (decimal?)NumericValue;
             // The lifted comparisons are false when Minimum, Maximum or Increment is null, so a
-            // missing bound rejects the value. Convert.ToInt64 rounds to the nearest integer
-            // first. Example: bounds 0..100, step 5, input 42 gives 42 % 5 = 2, so it is rejected.
-            isValid = numericValue >= Minimum && numericValue <= Maximum && (numericValue % Increment == 0);
+            // missing bound rejects the value. Decimal keeps fractions and fractional steps exact.
+            // Example: bounds 0..100, step 5, input 42 gives 42 % 5 = 2, so it is rejected.
+            isValid = numericValue >= (decimal?)Minimum && numericValue <= (decimal?)Maximum && (numericValue % (decimal?)Increment == 0);
         }
         else
         {
@@ -178,8 +178,8 @@ public class ConfigParameterView : ComponentBase
         }
         catch
         {
-            // The failure is swallowed and only ApiValue is rolled back. Time and IPv4 values were
-            // already written above.
+            // The parent has already shown the error; ApiValue is rolled back, and with it the time
+            // and IPv4 values written above, which are kept in it.
             LocalizedParameter.ApiValue = _oldConfigValue!;
         }
         finally

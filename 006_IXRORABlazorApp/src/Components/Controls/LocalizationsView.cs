@@ -22,8 +22,15 @@ public class LocalizationsView : LocalizedComponentBase
     ImmutableSortedDictionary<string, AppLocaleViewData> LocaleMap => ProductConfigService.LocaleMap;
     protected override async Task OnInitializedAsync()
     {
-        // Null when nothing was saved yet, which falls back to English.
-        var locale = await SecureStorage.GetAsync("locale");
+        // Null when nothing was saved yet or the read fails, which falls back to English.
+        string? locale = null;
+        try
+        {
+            locale = await SecureStorage.GetAsync("locale");
+        }
+        catch
+        {
+        }
         LocaleManager.CurrentLocale = locale ?? "en";
     }
     /// <summary>
@@ -35,7 +42,15 @@ public class LocalizationsView : LocalizedComponentBase
         if (e.Value is string locale)
         {
             LocaleManager.CurrentLocale = locale;
-            await SecureStorage.Default.SetAsync("locale", locale);
+            try
+            {
+                await SecureStorage.Default.SetAsync("locale", locale);
+            }
+            catch
+            {
+                // Nothing awaits an async void method, so a failed write ends here; the locale
+                // then holds for this session only.
+            }
         }
     }
     protected override void BuildRenderTree(RenderTreeBuilder builder)

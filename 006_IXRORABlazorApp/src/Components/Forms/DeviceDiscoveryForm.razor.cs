@@ -69,7 +69,8 @@ namespace IXRORA.BlazorApp.Components.Forms
             ErrorMessage = null;
             ApplicationState.DiscoveredDevice = null;
             // Discovery is limited to 30000 ms, the same as the search on the start screen.
-            CancellationToken discoveryToken = new CancellationTokenSource(30000).Token;
+            using var discoveryTokenSource = new CancellationTokenSource(30000);
+            CancellationToken discoveryToken = discoveryTokenSource.Token;
             try
             {
                 var device = await DiscoveryService!.DiscoverDeviceAsync(serialNumber, discoveryToken);

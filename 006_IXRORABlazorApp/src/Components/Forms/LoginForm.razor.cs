@@ -12,7 +12,7 @@ namespace IXRORA.BlazorApp.Components.Forms
     /// </summary>
     [Route("/")]
     [Route("/login")]
-    public class LoginForm : LocalizedComponentBase
+    public class LoginForm : LocalizedComponentBase, IDisposable
     {
         // 3 minutes
         private const int LOGIN_TIMEOUT_MS = 180_000;
@@ -107,10 +107,20 @@ namespace IXRORA.BlazorApp.Components.Forms
         /// </summary>
         public async Task Cancel()
         {
-            // Cancelling notifies any pending sign-in holding the old token. The new source is
-            // ready for the next attempt.
+            // Cancelling notifies any pending sign-in holding the old token; disposing then
+            // releases its timer. The new source is ready for the next attempt.
             await _tokenSource.CancelAsync();
+            _tokenSource.Dispose();
             _tokenSource = new CancellationTokenSource(LOGIN_TIMEOUT_MS);
+        }
+
+        /// <summary>
+        /// Releases the timer of the last source.
+        /// </summary>
+        public void Dispose()
+        {
+            _tokenSource.Dispose();
+            base.Dispose();
         }
 
         #endregion API

@@ -17,9 +17,10 @@ namespace IXRORA.BlazorApp.Components.Forms;
 public class ProjectDetailsForm : LocalizedComponentBase
 {
     /// <summary>
-    /// Defines the two global functions that ScrollSelectedIntoViewAsync calls by name, so the
-    /// names here and there must match. Both swallow errors, and the list variant clamps the index
-    /// into range: index 7 in a 5-item list scrolls to item 4.
+    /// The two global functions that ScrollSelectedIntoViewAsync calls by name. Rendered as markup
+    /// this script never runs: js/app.js, which index.html loads, defines them, so the names here,
+    /// there and in the calls must match. The list variant clamps the index into range: index 7 in
+    /// a 5-item list scrolls to item 4.
     /// </summary>
     private const string ScrollScript = @"<script>
     window.scrollIntoViewIfNeeded = (el) => {
@@ -224,9 +225,12 @@ public class ProjectDetailsForm : LocalizedComponentBase
 
     private void CheckInvalidCountry()
     {
-        // An empty search leaves InvalidCountry at its previous value.
+        // An empty search is not flagged; the required check reports a missing country.
         if (string.IsNullOrWhiteSpace(CountrySearch))
+        {
+            InvalidCountry = false;
             return;
+        }
 
         // Valid only when the text equals a full name in the current language, ignoring case. A
         // prefix stays invalid until the whole name is typed.
@@ -569,9 +573,10 @@ public class ProjectDetailsForm : LocalizedComponentBase
             builder.AddAttribute(96, "name", "country");
             builder.AddAttribute(97, "autocomplete", "on");
             builder.AddAttribute(98, "disabled");
-            // Shows the localized name. Throws if Country is not a key for the current language.
-            builder.AddAttribute(99, "value", BindConverter.FormatValue(CountriesConfig.Localizations[CurrentLanguage][ProjectDetails.Country]));
-            builder.AddAttribute(100, "onchange", EventCallback.Factory.CreateBinder(this, value => CountriesConfig.Localizations[CurrentLanguage][ProjectDetails.Country] = value, CountriesConfig.Localizations[CurrentLanguage][ProjectDetails.Country]));
+            // Shows the localized name as the editable input does: empty for an unset or unknown
+            // country.
+            builder.AddAttribute(99, "value", BindConverter.FormatValue(GetLocalizedCountryName(ProjectDetails.Country)));
+            builder.AddAttribute(100, "onchange", EventCallback.Factory.CreateBinder(this, value => CountriesConfig.Localizations[CurrentLanguage][ProjectDetails.Country] = value, GetLocalizedCountryName(ProjectDetails.Country)));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
         }
