@@ -145,9 +145,10 @@ public class ConfigParameterView : ComponentBase
         {
             var numericValue = (decimal?)NumericValue;
             // The lifted comparisons are false when Minimum, Maximum or Increment is null, so a
-            // missing bound rejects the value. Decimal keeps fractions and fractional steps exact.
-            // Example: bounds 0..100, step 5, input 42 gives 42 % 5 = 2, so it is rejected.
-            isValid = numericValue >= (decimal?)Minimum && numericValue <= (decimal?)Maximum && (numericValue % (decimal?)Increment == 0);
+            // missing bound rejects the value, and so does a step of 0. Decimal keeps fractions and
+            // fractional steps exact. Example: bounds 0..100, step 5, input 42 gives 42 % 5 = 2, so
+            // it is rejected.
+            isValid = numericValue >= (decimal?)Minimum && numericValue <= (decimal?)Maximum && Increment != 0 && (numericValue % (decimal?)Increment == 0);
         }
         else
         {
