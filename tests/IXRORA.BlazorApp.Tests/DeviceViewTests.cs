@@ -1,14 +1,18 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.Json;
 using IXRORA.BlazorApp.Components.Controls;
 using IXRORA.BlazorApp.Components.Pages;
+using IXRORA.BlazorApp.Components.Shared;
+using IXRORA.BlazorApp.Models;
 using IXRORA.DeviceClient;
 using IXRORA.DeviceClient.Helper;
 using IXRORA.DeviceClient.Models;
 using IXRORA.Storage;
 using IXRORA.Storage.Models;
+using IXRORA.Terminal;
 using IXRORA.Terminal.Models;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
@@ -22,28 +26,40 @@ namespace IXRORA.BlazorApp.Tests;
 public sealed class ViewUnit : IDisposable
 {
     public const string LinkName = "usb-IXRORA_Ventilation_Unit_ViewTests-if00-port0";
-    private const string Link = "/dev/serial/by-id/" + LinkName;
+    private readonly string _link;
     private readonly Process _unit;
 
     /// <summary>The command lines the unit received.</summary>
     public ConcurrentQueue<string> Received { get; } = new();
 
-    public ViewUnit()
+    public ViewUnit() : this(LinkName)
     {
+    }
+
+    /// <summary>A unit on a link of its own.</summary>
+    internal ViewUnit(string linkName)
+    {
+        _link = "/dev/serial/by-id/" + linkName;
         string repoRoot = typeof(ViewUnit).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "RepoRoot").Value!;
         string simulator = Path.Combine(repoRoot, "stubs", "DeviceSimulator", "bin", "Debug", "net10.0", "DeviceSimulator.dll");
-        _unit = new Process { StartInfo = new ProcessStartInfo("dotnet") { ArgumentList = { simulator, Link }, RedirectStandardOutput = true } };
+        _unit = new Process { StartInfo = new ProcessStartInfo("dotnet") { ArgumentList = { simulator, _link }, RedirectStandardOutput = true } };
         _unit.OutputDataReceived += (_, line) => Received.Enqueue(line.Data ?? "");
         _unit.Start();
         _unit.BeginOutputReadLine();
-        Assert.True(SpinWait.SpinUntil(() => Received.Any(line => line.Contains(Link)), 20000), "The unit stand-in did not start");
+        Assert.True(SpinWait.SpinUntil(() => Received.Any(line => line.Contains(_link)), 20000), "The unit stand-in did not start");
     }
+
+    /// <summary>The unit stops answering, as one that hangs (SIGSTOP).</summary>
+    public void Hang() => kill(_unit.Id, 19);
+
+    [DllImport("libc")]
+    private static extern int kill(int pid, int signal);
 
     public void Dispose()
     {
         _unit.Kill();
         _unit.WaitForExit();
-        File.Delete(Link);
+        File.Delete(_link);
     }
 }
 
@@ -74,7 +90,7 @@ public class DeviceViewTests : AppTestContext, IClassFixture<ViewUnit>
         return cut;
     }
 
-    private static void ClickNode(IRenderedComponent<ServicePage> cut, int nodeId)
+    private static void ClickNode<T>(IRenderedComponent<T> cut, int nodeId) where T : Microsoft.AspNetCore.Components.IComponent
     {
         cut.FindAll(".nodeContent").Single(node => node.TextContent.Contains($"({nodeId})")).Click();
         // The node is marked busy while it loads, selected once its cards are in.
@@ -192,5 +208,90 @@ public class DeviceViewTests : AppTestContext, IClassFixture<ViewUnit>
 
         Assert.Equal(["reset", "nodeshow 2 1", "nodeshow 2 0", "nodereset 2"], unit.Received.Skip(received).Where(line => line.Split(' ')[0] is "nodeshow" or "nodereset" or "reset"));
         Assert.Equal(boots + 1, (await Client.GetNodeInfoAsync(2)).GetApiParameter("General.BootCtr")?.Value);
+    }
+
+    [Fact]
+    public async Task ServicePage_AUnitThatStopsAnswering_LeavesTheCacheOff_AndARetryTakesTheSnapshot()
+    {
+        const string linkName = "usb-IXRORA_Ventilation_Unit_Hung-if00-port0";
+        var cache = Services.GetRequiredService<ICacheManager>();
+        (await OpenServicePage()).Dispose();
+
+        // A refresh resumes the visit; a new visit creates an intervention; both read the unit.
+        foreach (bool resumed in new[] { true, false })
+        {
+            if (!resumed)
+                AppState.Intervention = null;
+            AppState.ErrorMessage = null;
+            using var hung = new ViewUnit(linkName);
+            AppState.DiscoveredDevice = await Services.GetRequiredService<ITerminalDeviceDiscoveryService>().DiscoverDeviceAsync(BoxSerial, [linkName], CancellationToken.None);
+            hung.Hang();
+
+            Render<ServicePage>().WaitForAssertion(() => Assert.Equal("Intervention failed. Try again", AppState.ErrorMessage), Wait);
+            Assert.False(cache.IsEnabled);
+            Services.GetRequiredService<ITerminalCommandService>().CloseDeviceConnection();
+        }
+
+        // Connecting again to the unit plugged in takes the snapshot for that same visit.
+        var intervention = AppState.Intervention!;
+        await OpenServicePage();
+        Assert.Same(intervention, AppState.Intervention);
+        Assert.NotNull(intervention.InitialSnapshot);
+    }
+
+    /// <summary>
+    /// The intervention view on the unit's data, as the service page hands it over.
+    /// </summary>
+    private async Task<IRenderedComponent<InterventionView>> RenderInterventionView(bool disconnected = false)
+    {
+        var commandService = Services.GetRequiredService<ITerminalCommandService>();
+        await commandService.OpenDeviceConnectionAsync("/dev/serial/by-id/" + ViewUnit.LinkName);
+        var startData = new InterventionStartData { SystemInfo = await Client.GetSystemInfoAsync(), SystemConfig = await Client.GetSystemConfigAsync(), RootInfoNode = await Client.GetNodeInfoAsync(1), RootConfigNode = await Client.GetNodeConfigAsync(1) };
+        if (disconnected)
+            commandService.CloseDeviceConnection();
+        return Render<InterventionView>(p => p.Add(v => v.DeviceClient, Client).Add(v => v.StartData, startData));
+    }
+
+    [Fact]
+    public async Task InterventionView_AFailedFirstLoad_ShowsTheStartDataWithTheError()
+    {
+        var cut = await RenderInterventionView(disconnected: true);
+
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<SpinnerComponent>()), Wait);
+        Assert.Equal("Start intervention failed", AppState.ErrorMessage);
+        Assert.Contains("COMFORT", cut.FindComponent<SystemView>().Markup);
+        Assert.Equal(1, cut.FindComponent<NodeInfoView>().Instance.NodeInfo.NodeId);
+    }
+
+    [Fact]
+    public async Task InterventionView_ANodeClickedDuringTheFirstLoad_StopsThatLoad()
+    {
+        var cut = await RenderInterventionView();
+        cut.WaitForElement(".nodeContent", Wait);
+
+        ClickNode(cut, 2);
+        // Once the node is in, nothing reads the unit any more.
+        int received = unit.Received.Count;
+        await Task.Delay(1500);
+
+        Assert.Equal(received, unit.Received.Count);
+        Assert.Equal(2, cut.FindComponent<NodeInfoView>().Instance.NodeInfo.NodeId);
+    }
+
+    [Fact]
+    public async Task InterventionView_ARefreshWhileANodeLoads_SelectsThatNode()
+    {
+        var cut = await OpenServicePage();
+
+        // The box is refreshed while node 2 loads, its card showing a spinner.
+        cut.FindAll(".nodeContent").Single(node => node.TextContent.Contains("(2)")).Click();
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<NodeInfoView>()), Wait);
+        await cut.InvokeAsync(() => cut.FindComponent<SystemView>().Find(".info-refresh").Click());
+
+        cut.WaitForAssertion(() => Assert.Contains("(2)", cut.Find("li:not([disabled]) > .nodeContent.selected").TextContent), Wait);
+        cut.WaitForElement(".nodesettings-card", Wait);
+        await cut.InvokeAsync(() => cut.FindComponent<NodeInfoView>().Find(".nodeinfo-refresh").Click());
+        cut.WaitForElement(".nodesettings-card", Wait);
+        Assert.Equal(2, cut.FindComponent<NodeInfoView>().Instance.NodeInfo.NodeId);
     }
 }

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Claims;
+using Bunit.TestDoubles;
 using IXRORA.Authentication;
 using IXRORA.BlazorApp.Components;
 using IXRORA.BlazorApp.Components.Layout;
@@ -203,6 +204,26 @@ public class ShellTests : AppTestContext
 
         cut.WaitForAssertion(() => Assert.Contains("Oops, seems like that page does not exist!", cut.Markup));
         Assert.Equal("history.back();", cut.FindAll("a").Single(a => a.TextContent == "Go Back").GetAttribute("onclick"));
+    }
+
+    [Theory]
+    [InlineData("/", false, true)]
+    [InlineData("/start", false, false)]
+    [InlineData("/service", true, false)]
+    public async Task Routes_JudgesAnAbsoluteAddressInTheApp_ByItsPath(string path, bool signedIn, bool allowed)
+    {
+        var cut = Render<Routes>();
+
+        // As back and forward give it.
+        await cut.InvokeAsync(() =>
+        {
+            if (signedIn)
+                SignIn();
+            Navigation.NavigateTo(Navigation.ToAbsoluteUri(path).AbsoluteUri);
+        });
+
+        var history = Services.GetRequiredService<BunitNavigationManager>().History;
+        cut.WaitForAssertion(() => Assert.Equal(allowed ? NavigationState.Succeeded : NavigationState.Prevented, history.First().State));
     }
 
     /// <summary>

@@ -59,9 +59,9 @@ public partial class Routes : IDisposable
 
     private ValueTask OnLocationChanging(LocationChangingContext context)
     {
-        // Intercepted link clicks give an absolute URI, so only its path is kept to match the
-        // rules below; other navigations are compared as given.
-        var path = context.IsNavigationIntercepted
+        // Link clicks, back and forward give an absolute URI inside the app, so only its path is
+        // kept to match the rules below; other navigations are compared as given.
+        var path = context.TargetLocation.StartsWith(NavigationManager.BaseUri, StringComparison.Ordinal)
             ? new Uri(context.TargetLocation).AbsolutePath
             : context.TargetLocation;
 

@@ -123,6 +123,15 @@ public class InterventionView : LocalizedComponentBase, IDisposable
         // Each load runs between enabling and disabling the cache, and every handler clears it
         // first, so data cached for one load does not carry over to the next.
         this.CacheManager.EnableCache();
+        // The first load takes the source's token too, so a click cancels it like any other load.
+        this.CancellationToken = this.CancellationTokenSource.Token;
+
+        // These run before the load, so the panels hold the start data until the load replaces
+        // it, and keep it where a failure or cancellation stops the load.
+        this.SystemInfo = this.StartData.SystemInfo;
+        this.SystemConfig = this.StartData.SystemConfig;
+        this.NodeInfo = this.StartData.RootInfoNode;
+        this.NodeConfig = this.StartData.RootConfigNode;
 
         try
         {
@@ -140,14 +149,8 @@ public class InterventionView : LocalizedComponentBase, IDisposable
         catch (Exception)
         {
             this.ErrorMessage = $"Start intervention failed";
+            await this.ResetViews();
         }
-
-        // These run after the load and also after a failure or cancellation, so the panels end up
-        // holding the start data whatever the load did.
-        this.SystemInfo = this.StartData.SystemInfo;
-        this.SystemConfig = this.StartData.SystemConfig;
-        this.NodeInfo = this.StartData.RootInfoNode;
-        this.NodeConfig = this.StartData.RootConfigNode;
 
         this.CacheManager.ClearCache();
         this.CacheManager.DisableCache();
@@ -179,8 +182,8 @@ public class InterventionView : LocalizedComponentBase, IDisposable
 
         this.BusyNodeId = treeNode.NodeId;
         this.ErrorMessage = null;
-        // Cleared while loading so the tree marks only the busy node; a cancelled run leaves it
-        // cleared for the newer handler to set.
+        // Cleared while loading so the tree marks only the busy node; a run cancelled by a newer
+        // click leaves it cleared for that click to set.
         this.SelectedNode = null;
 
         await InvokeAsync(StateHasChanged);
@@ -222,7 +225,13 @@ public class InterventionView : LocalizedComponentBase, IDisposable
         }
         catch (OperationCanceledException)
         {
-            // NOP
+            // A newer click has set its own busy node; otherwise a refresh took over, which loads
+            // the busy node, so the clicked node becomes the selection.
+            if (this.BusyNodeId == treeNode.NodeId)
+            {
+                this.SelectedNode = treeNode;
+                this.BusyNodeId = null;
+            }
         }
         catch (Exception)
         {

@@ -77,9 +77,10 @@ public class ServicePage : ComponentBase
 
         try
         {
-            // A null intervention in the shared state means a fresh visit; otherwise the visit is
-            // resumed after a refresh or direct navigation.
-            if (Intervention == null)
+            // An intervention without its initial snapshot means a fresh visit, or a retry after
+            // the snapshot failed; otherwise the visit is resumed after a refresh or direct
+            // navigation.
+            if (Intervention?.InitialSnapshot == null)
             {
                 await CreateNewIntervention();
             }
@@ -90,6 +91,8 @@ public class ServicePage : ComponentBase
         }
         catch
         {
+            // A failed device read skips the DisableCache after it, so it is done here.
+            CacheManager.DisableCache();
             AppState.ErrorMessage = "Intervention failed. Try again";
         }
 
@@ -131,8 +134,8 @@ public class ServicePage : ComponentBase
     {
         string boxSerial = AppState.NornetixBoxSerial;
         // The intervention is created before the device is read, so a failed read still leaves it
-        // set in the shared state.
-        Intervention = ProjectService.CreateIntervention(boxSerial);
+        // set in the shared state; a retry takes the snapshot for that same intervention.
+        Intervention ??= ProjectService.CreateIntervention(boxSerial);
         DbLogger.Intervention = Intervention;
 
         SpinnerMessage = "UI_Intervention_CreatingSnapshot";
