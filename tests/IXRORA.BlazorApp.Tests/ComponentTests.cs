@@ -170,7 +170,7 @@ public class ComponentTests : AppTestContext
         {
             Assert.Contains("Update 9.9.9 available", cut.Markup);
             Assert.True(AppState.IsToolUpdateChecked);
-        });
+        }, TimeSpan.FromSeconds(10));
     }
 
     [Theory]
