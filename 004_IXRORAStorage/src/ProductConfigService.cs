@@ -12,7 +12,7 @@ namespace IXRORA.Storage
     {
         #region -- Fields --
 
-        private IProductConfigManager productConfigManager;
+        private IProductConfigManager _productConfigManager;
 
         private ProductConfig ProductConfig { get; set; }
 
@@ -24,12 +24,12 @@ namespace IXRORA.Storage
 
         #endregion -- Fields --
 
-        public ProductConfigService(IProductConfigManager ProductConfigManager)
+        public ProductConfigService(IProductConfigManager productConfigManager)
         {
-            productConfigManager = ProductConfigManager;
+            _productConfigManager = productConfigManager;
             // The configuration is read once here; later reads use this snapshot until
             // UpdateProductConfig replaces it.
-            ProductConfig = productConfigManager.GetProductConfig();
+            ProductConfig = _productConfigManager.GetProductConfig();
         }
         public string ConfigVersion => ProductConfig.Version;
 
@@ -68,11 +68,11 @@ namespace IXRORA.Storage
             return ProductConfig.ProductIdConversions.Single(c => c.ProductId.Equals(productId));
         }
 
-        public BoxSubTypeConversion GetBoxSubTypeConversion(string boxSubTypeCOnversionName)
+        public BoxSubTypeConversion GetBoxSubTypeConversion(string boxSubTypeConversionName)
         {
             // Single throws on a missing or duplicated name; the same holds for the other name
             // lookups below.
-            return ProductConfig.BoxSubTypeConversions.Single(c => c.Name.Equals(boxSubTypeCOnversionName));
+            return ProductConfig.BoxSubTypeConversions.Single(c => c.Name.Equals(boxSubTypeConversionName));
         }
 
         public ApiConversion GetApiConversion(string apiConversionName)
@@ -185,9 +185,9 @@ namespace IXRORA.Storage
                 // text. The result holds one entry: the exact match, else the "*" wildcard, else
                 // the raw value itself.
                 var apiValueString = $"{apiParameter.Value}";
-                if (mapping.TryGetValue(apiValueString, out var LocalizedValue))
+                if (mapping.TryGetValue(apiValueString, out var localizedValue))
                 {
-                    localizedMapping[apiValueString] = LocalizedValue;
+                    localizedMapping[apiValueString] = localizedValue;
                 }
                 else if (mapping.TryGetValue("*", out var wildcardValue))
                 {
@@ -219,11 +219,11 @@ namespace IXRORA.Storage
                     // side. The first matching range in configured order wins, so overlapping
                     // ranges resolve to the earlier one. Example: ranges [0,10) and [10,null) map
                     // 9 to the first and 10 to the second.
-                    var localValue = mapping.FirstOrDefault(range => (range.Begin == null || apiValue >= range.Begin) && (range.End == null || apiValue < range.End));
+                    var matchingRange = mapping.FirstOrDefault(range => (range.Begin == null || apiValue >= range.Begin) && (range.End == null || apiValue < range.End));
 
                     // A known range name whose ranges all miss yields a placeholder rather than
                     // null; null means the locale or range name is absent.
-                    return localValue ?? new LocalizedRange { Text = "undefined" };
+                    return matchingRange ?? new LocalizedRange { Text = "undefined" };
                 }
             }
 
@@ -339,10 +339,10 @@ namespace IXRORA.Storage
 
         public async Task UpdateProductConfig()
         {
-            await productConfigManager.UpdateProductConfig();
+            await _productConfigManager.UpdateProductConfig();
             // Re-read only after the manager's update completes, so readers see either the whole
             // old or the whole new configuration.
-            ProductConfig = productConfigManager.GetProductConfig();
+            ProductConfig = _productConfigManager.GetProductConfig();
 
         }
 
@@ -350,9 +350,9 @@ namespace IXRORA.Storage
         {
             if (ProductConfig.Localizations.TryGetValue(locale, out var localization))
             {
-                if (localization.ComponentDescriptions.TryGetValue(nodeImageFileName, out var name))
+                if (localization.ComponentDescriptions.TryGetValue(nodeImageFileName, out var description))
                 {
-                    return name;
+                    return description;
                 }
             }
 
