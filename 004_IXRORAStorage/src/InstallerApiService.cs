@@ -257,7 +257,7 @@ public class InstallerApiService : IInstallerApiService
         var project = intervention.Project;
         // Any type other than "initial" selects the final snapshot, while the file name still uses
         // the given type text.
-        var snapshot = snapshotType == "initial" ? intervention.InitialSnapshot : intervention.FinalSnapshot;
+        var snapshot = snapshotType == Intervention.INITIAL ? intervention.InitialSnapshot : intervention.FinalSnapshot;
         // Throws before any request when the chosen snapshot is null.
         ArgumentNullException.ThrowIfNull(snapshot);
 

@@ -226,7 +226,7 @@ namespace IXRORA.Storage
             using var context = _dbFactory.CreateDbContext();
             // Same as the final snapshot except for the "initial" tag. The upload later asks for
             // snapshots by these same tags.
-            SnapshotMetaData snapshotMetaData = SnapshotFactory.CreateMetaData(appName, appVersion, "initial", nornetixSerial, productConfigVersion);
+            SnapshotMetaData snapshotMetaData = SnapshotFactory.CreateMetaData(appName, appVersion, Intervention.INITIAL, nornetixSerial, productConfigVersion);
             Dictionary<string, object> snapshot = SnapshotFactory.Create(systemInfo, systemConfig, allInfoNodes, allConfigNodes, snapshotMetaData);
             // With these options, null members are left out of the stored JSON.
             String initialSnapShotString = JsonSerializer.Serialize(snapshot, JsonSerializerOptions);
@@ -262,7 +262,7 @@ namespace IXRORA.Storage
             string productConfigVersion)
         {
             using var context = _dbFactory.CreateDbContext();
-            SnapshotMetaData snapshotMetaData = SnapshotFactory.CreateMetaData(appName, appVersion, "final", nornetixSerial, productConfigVersion);
+            SnapshotMetaData snapshotMetaData = SnapshotFactory.CreateMetaData(appName, appVersion, Intervention.FINAL, nornetixSerial, productConfigVersion);
             Dictionary<string, object> snapshot = SnapshotFactory.Create(systemInfo, systemConfig, allInfoNodes, allConfigNodes, snapshotMetaData);
             String finalSnapShotString = JsonSerializer.Serialize(snapshot, JsonSerializerOptions);
 
@@ -346,8 +346,8 @@ namespace IXRORA.Storage
 
         public async Task UploadSnapshots(Intervention intervention)
         {
-            await _installerApiService.UploadSnapshot("initial", intervention);
-            await _installerApiService.UploadSnapshot("final", intervention);
+            await _installerApiService.UploadSnapshot(Intervention.INITIAL, intervention);
+            await _installerApiService.UploadSnapshot(Intervention.FINAL, intervention);
         }
 
         public async Task UploadReportProjects(IEnumerable<InterventionReport> reports)
