@@ -73,13 +73,13 @@ public class AppDbContext : DbContext
     /// </summary>
     private void FixMigrationSupport()
     {
-        const string lastMigration = "20251014081248_InitialCreate";
+        const string initialMigration = "20251014081248_InitialCreate";
         const string efVersion = "9.0.9";
         
         Database.ExecuteSqlRaw("CREATE TABLE \"__EFMigrationsHistory\" (\"MigrationId\" TEXT NOT NULL CONSTRAINT \"PK___EFMigrationsHistory\" PRIMARY KEY,\"ProductVersion\" TEXT NOT NULL)");
         Database.ExecuteSqlRaw("CREATE TABLE \"__EFMigrationsLock\" (\"Id\" INTEGER NOT NULL CONSTRAINT \"PK___EFMigrationsLock\" PRIMARY KEY,\"Timestamp\" TEXT NOT NULL)");
         // The recorded migration id must match the initial migration class exactly, or Migrate
         // will rerun it against tables that already exist.
-        Database.ExecuteSqlRaw($"INSERT INTO __EFMigrationsHistory (MigrationId, ProductVersion) VALUES('{lastMigration}','{efVersion}')");
+        Database.ExecuteSqlRaw($"INSERT INTO __EFMigrationsHistory (MigrationId, ProductVersion) VALUES('{initialMigration}','{efVersion}')");
     }
 }

@@ -84,11 +84,11 @@ public class InstallerApiService : IInstallerApiService
         await UpdateCloudAvailability();
     }
 
-    private void AuthenticationService_AccessTokenChanged(string accesToken)
+    private void AuthenticationService_AccessTokenChanged(string accessToken)
     {
         // Update JWT token
         _httpClient.DefaultRequestHeaders.Remove("Authorization");
-        _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accesToken);
+        _httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
     }
 
     /// <summary>

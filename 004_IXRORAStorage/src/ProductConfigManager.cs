@@ -40,16 +40,16 @@ public class ProductConfigManager : IProductConfigManager
     public ProductConfig GetProductConfig()
     {
         using var context = _dbFactory.CreateDbContext();
-        var config = context.ProductConfigRecords.FirstOrDefault()?.JsonFile;
+        var jsonFile = context.ProductConfigRecords.FirstOrDefault()?.JsonFile;
         ProductConfig productConfig;
-        if (_globalConfigOptions.Value.IsDefaultProductConfigEnabled || config == null)
+        if (_globalConfigOptions.Value.IsDefaultProductConfigEnabled || jsonFile == null)
         {
             _logger.LogInformation("loading default product config...");
             productConfig = _productConfigOptions.Value;
         }
         else
         {
-            productConfig = JsonSerializer.Deserialize<ProductConfig>(config, IgnoreCaseOptions) 
+            productConfig = JsonSerializer.Deserialize<ProductConfig>(jsonFile, IgnoreCaseOptions) 
                 ?? throw new JsonException();
         }
         

@@ -197,17 +197,17 @@ namespace IXRORA.Storage
 
             // First throws when no project with this serial is stored, so the project has to be
             // stored before an intervention is created.
-            var projectdetails = context.Projects.First(p => p.NornetixBoxSerialNumber == nornetixBoxSerial);
+            var projectDetails = context.Projects.First(p => p.NornetixBoxSerialNumber == nornetixBoxSerial);
 
             var newIntervention = new Intervention
             {
-                Project = projectdetails
+                Project = projectDetails
             };
 
             var intervention = context.Interventions.Add(newIntervention).Entity;
             context.SaveChanges();
 
-            _logger.LogInformation("db: new intervention added for {project}", projectdetails.NornetixBoxSerialNumber);
+            _logger.LogInformation("db: new intervention added for {project}", projectDetails.NornetixBoxSerialNumber);
             return intervention;
 
         }
