@@ -163,12 +163,10 @@ namespace IXRORA.Storage
 
             // Interventions and reports are loaded eagerly because the context is disposed on
             // return and lazy loading would no longer work.
-            ProjectDetails? project = context.Projects
+            return context.Projects
                 .Include(p => p.Interventions)
                 .Include(p => p.Reports)
                 .FirstOrDefault(p => p.NornetixBoxSerialNumber == nornetixBoxSerial);
-
-            return project;
         }
 
         public Intervention? GetUnfinishedInterventionForProject(string nornetixBoxSerial)
