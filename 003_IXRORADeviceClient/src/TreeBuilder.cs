@@ -78,16 +78,12 @@ public class TreeBuilder : ITreeBuilder
     public static ComponentTreeNode? MapNodeListToTree(ComponentTreeNode masterNode,
         IEnumerable<ComponentTreeNode> slaveNodes)
     {
-        // This is the same instance, not a copy, so the root and its children are modified in
-        // place.
-        ComponentTreeNode masterNodeCopy = masterNode;
-
-        List<ComponentTreeNode> allNodes = new() { masterNodeCopy };
+        List<ComponentTreeNode> allNodes = new() { masterNode };
         allNodes.AddRange(slaveNodes);
 
         foreach (ComponentTreeNode componentNode in allNodes)
         {
-            if (componentNode.NodeId.Equals(masterNodeCopy.NodeId))
+            if (componentNode.NodeId.Equals(masterNode.NodeId))
             {
                 // We don't have to do anything with this one.
                 componentNode.IsValidTreeLocation = true;
@@ -123,6 +119,6 @@ public class TreeBuilder : ITreeBuilder
             directParentNode.Nodes = childNodes;
         }
 
-        return masterNodeCopy;
+        return masterNode;
     }
 }
