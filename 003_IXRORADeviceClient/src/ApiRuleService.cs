@@ -182,7 +182,7 @@ namespace IXRORA.DeviceClient
         public Dictionary<string, LocalizedViewCategory> ApplyViewRules( Dictionary<string, LocalizedViewCategory> viewData,
             RuleCondition match)
         {
-            var includedCategories = new List<string>();
+            var notIncludedCategories = new List<string>();
             var excludedCategories = new List<string>();
 
             foreach (var cat in viewData)
@@ -205,7 +205,7 @@ namespace IXRORA.DeviceClient
                         {
                             if (!rule.Conditions.Any(cd =>
                                     cd.IsMatching(match)))
-                                includedCategories.Add(name);
+                                notIncludedCategories.Add(name);
                             break;
                         }
                     }
@@ -213,12 +213,11 @@ namespace IXRORA.DeviceClient
             }
 
             // Drops a category if any exclude rule matched it or any include rule failed to match
-            // it. Despite its name, includedCategories holds the names that failed an include
-            // rule. Keys come from a dictionary, so ToDictionary cannot hit duplicate keys, and a
+            // it. Keys come from a dictionary, so ToDictionary cannot hit duplicate keys, and a
             // name added to a list more than once does no harm.
             var filteredView = viewData
                 .Where(kvp => !excludedCategories.Contains(kvp.Key))
-                .Where(kvp => !includedCategories.Contains(kvp.Key))
+                .Where(kvp => !notIncludedCategories.Contains(kvp.Key))
                 .ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
             return filteredView;
