@@ -215,12 +215,10 @@ namespace IXRORA.DeviceClient
             // Drops a category if any exclude rule matched it or any include rule failed to match
             // it. Keys come from a dictionary, so ToDictionary cannot hit duplicate keys, and a
             // name added to a list more than once does no harm.
-            var filteredView = viewData
+            return viewData
                 .Where(kvp => !excludedCategories.Contains(kvp.Key))
                 .Where(kvp => !notIncludedCategories.Contains(kvp.Key))
                 .ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
-
-            return filteredView;
         }
     }
 }

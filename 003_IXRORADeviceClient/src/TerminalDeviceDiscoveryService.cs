@@ -182,7 +182,7 @@ namespace IXRORA.DeviceClient
 
         private static DiscoveredDevice GetDiscoveredDevice(string portName, IEnumerable<ITerminalDeviceParameter> boardInfoResponse, IEnumerable<ITerminalDeviceParameter> swVersionResponse)
         {
-            DiscoveredDevice device = new()
+            return new DiscoveredDevice
             {
                 PortName = portName,
                 ProductId = swVersionResponse.GetParameterValue<int?>("General.Board.ProductIdBox"),
@@ -191,7 +191,6 @@ namespace IXRORA.DeviceClient
                 BoxSubType = boardInfoResponse.GetParameterValue<int?>("General.Board.BoxSubType"),
                 SerialBoardBox = boardInfoResponse.GetParameterValue<string>("General.Board.SerialBoardBox")
             };
-            return device;
         }
     }
 }
