@@ -113,7 +113,7 @@ namespace IXRORA.DeviceClient
                     // serial is compared.
                     if (isMatching)
                     {
-                        if (StartsWithPSOrRS(nornetixBoxSerial!) && IsMatchingBoardSerial(nornetixBoxSerial!, device))
+                        if (IsPSOrRSSerial(nornetixBoxSerial!) && IsMatchingBoardSerial(nornetixBoxSerial!, device))
                         {
                             logger.LogInformation("Matching device '{productId}' discovered. Serial: '{serial}'", device.ProductId, device.SerialBoardBox);
                             // The first match ends the scan at once; ports after it are never
@@ -130,7 +130,7 @@ namespace IXRORA.DeviceClient
                         // A unit is dropped when it has its own box serial that did not match, or
                         // when a board serial was asked for; only units without a box serial fall
                         // through and are listed.
-                        if (isNornetixBoxWithSerial || StartsWithPSOrRS(nornetixBoxSerial!))
+                        if (isNornetixBoxWithSerial || IsPSOrRSSerial(nornetixBoxSerial!))
                         {
                             logger.LogInformation("Skipping device '{productId}', because it does not match the given serial '{serial}'", device.ProductId, nornetixBoxSerial);
                             continue;
@@ -166,7 +166,7 @@ namespace IXRORA.DeviceClient
             return discoveredDevices;
         }
 
-        private static bool StartsWithPSOrRS(string nornetixBoxSerial)
+        private static bool IsPSOrRSSerial(string nornetixBoxSerial)
         {
             // Both patterns are anchored: exactly two letters then ten digits, so "PS123" or a
             // longer string does not count.
