@@ -704,7 +704,6 @@ namespace IXRORA.DeviceClient
                        parameterName == "Co2SetPoint" ||
                        parameterName == "TempDepEnable"))
             {
-                const string method = "PATCH";
                 const TerminalCommandType command = TerminalCommandType.CentralHumCtrlParaSet;
                 // Convert.ToInt64 throws on a value that is not numeric, and rounds fractional
                 // input.
@@ -715,7 +714,7 @@ namespace IXRORA.DeviceClient
                     value *= 100;
                 }
 
-                await InvokeCommandAsync(CONFIG_NODES, method,
+                await InvokeCommandAsync(CONFIG_NODES, PATCH,
                     _terminalCommandFactory.CreateCommand(command,
                     [
                         // ILX->PC Communication - Parameter Set June v1.9
