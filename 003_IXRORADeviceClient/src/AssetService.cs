@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using IXRORA.Common;
 
 namespace IXRORA.DeviceClient
 {
@@ -188,7 +189,7 @@ namespace IXRORA.DeviceClient
                 {
                     // Any other WXSENSOR subtype, or a null subtype, falls through to the default
                     // name.
-                    if (nodeSubTypeId == 1 || nodeSubTypeId == 2 || nodeSubTypeId == 3)
+                    if (nodeSubTypeId == SubTypeConstants.WX_ELSNER || nodeSubTypeId == SubTypeConstants.WX_PAPOUCH || nodeSubTypeId == SubTypeConstants.WX_IOT)
                     {
                         return $"NodeIcon_{nodeType}_SUBTYPE_{nodeSubTypeId}.svg";
                     }

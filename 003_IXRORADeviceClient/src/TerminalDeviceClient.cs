@@ -1,6 +1,7 @@
 using IXRORA.Storage.Options;
 using Microsoft.Extensions.Logging;
 using System.Collections;
+using IXRORA.Common;
 using IXRORA.Common.Models;
 using IXRORA.DeviceClient.Models;
 using IXRORA.Storage;
@@ -1079,19 +1080,19 @@ namespace IXRORA.DeviceClient
             // These node ids on the named boxes are given subtype 3 without asking the device.
             if (BoxName == "ENERGY" && nodeId == 60)
             {
-                parameter.Value = 3L;
+                parameter.Value = SubTypeConstants.WX_IOT;
             }
             else if ((BoxName == "FOCUS" || BoxName == "SILENT_CONNECT") && nodeId == 107)
             {
-                parameter.Value = 3L;
+                parameter.Value = SubTypeConstants.WX_IOT;
             }
             else if (addr == 2 && subAddr == 2)
             {
-                parameter.Value = 1L;
+                parameter.Value = SubTypeConstants.WX_ELSNER;
             }
             else if (addr == 3 && subAddr == 3)
             {
-                parameter.Value = 2L;
+                parameter.Value = SubTypeConstants.WX_PAPOUCH;
             }
             else
             {
