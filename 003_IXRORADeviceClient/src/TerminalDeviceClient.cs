@@ -536,7 +536,7 @@ namespace IXRORA.DeviceClient
             var statusMonitorInfo = isErrorsIncluded ? await GetStatusMonitorInfoCommandResult(INFO, GET, modules, subModules, parameters, cancellationToken) : [];
             var fanParaGet = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanParaGet), modules, subModules, parameters, cancellationToken);
             var ioParaGet = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.IoParaGet), modules, subModules, parameters, cancellationToken);
-            var fanPerformget = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanPerformGet), modules, subModules, parameters, cancellationToken);
+            var fanPerformGet = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FanPerformGet), modules, subModules, parameters, cancellationToken);
             var filterInfo = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FilterInfo), modules, subModules, parameters, cancellationToken);
             var frostProtection = await InvokeCommandAsync(INFO, GET, _terminalCommandFactory.CreateCommand(TerminalCommandType.FreezeProtectInfo), modules, subModules, parameters, cancellationToken);
             var temperatureInfo = await GetTemperatureInfoCommandResult(INFO, GET, modules, subModules, parameters, cancellationToken);
@@ -569,7 +569,7 @@ namespace IXRORA.DeviceClient
                 terminalParametersList.Add(ventilationCalibrationItem);
             }
             terminalParametersList.AddRange(ioParaGet.Where(par => IoParaGetInfoParameters.Contains(par.Name)));
-            terminalParametersList.AddRange(fanPerformget);
+            terminalParametersList.AddRange(fanPerformGet);
             terminalParametersList.AddRange(filterInfo);
             terminalParametersList.AddRange(frostProtection);
             terminalParametersList.AddRange(temperatureInfo);
@@ -1046,7 +1046,7 @@ namespace IXRORA.DeviceClient
             foreach (var nodeId in nodeIds)
             {
                 int currentNodeId = nodeId;
-                int nextNodeIdInChain;
+                int lastNodeIdInChain;
                 var visitedNodeIds = new HashSet<int> { nodeId };
                 // Follows General.Asso links until a node reports 0 or points to itself or to a
                 // node already passed; that last node's state is copied onto the starting node. For
@@ -1054,14 +1054,14 @@ namespace IXRORA.DeviceClient
                 // TimeStateRemain; with 5 -> 3 -> 4 -> 3, node 5 gets node 4's.
                 while (true)
                 {
-                    nextNodeIdInChain = currentNodeId;
-                    currentNodeId = terminalDeviceParameters.GetParameterValue<int>(nextNodeIdInChain, "General.Asso");
+                    lastNodeIdInChain = currentNodeId;
+                    currentNodeId = terminalDeviceParameters.GetParameterValue<int>(lastNodeIdInChain, "General.Asso");
                     if (currentNodeId == 0 || !visitedNodeIds.Add(currentNodeId))
                         break;
                 }
 
-                string ventilationState = terminalDeviceParameters.GetParameterValue<string>(nextNodeIdInChain, "Ventilation.State");
-                int ventilationTimeRemain = terminalDeviceParameters.GetParameterValue<int>(nextNodeIdInChain, "Ventilation.TimeStateRemain");
+                string ventilationState = terminalDeviceParameters.GetParameterValue<string>(lastNodeIdInChain, "Ventilation.State");
+                int ventilationTimeRemain = terminalDeviceParameters.GetParameterValue<int>(lastNodeIdInChain, "Ventilation.TimeStateRemain");
                 
                 copy.SetParameterValue(nodeId, "Ventilation.State", ventilationState);
                 copy.SetParameterValue(nodeId, "Ventilation.TimeStateRemain", ventilationTimeRemain);

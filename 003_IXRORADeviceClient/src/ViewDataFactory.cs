@@ -124,7 +124,7 @@ public class ViewDataFactory : IViewDataFactory
                     ? productConfigService.GetLocalizedEnumeration(locale, viewParameterName, parameter)
                     : null;
 
-                LocalizedMapping? localizedMask = viewParameter.ApiType.Equals("mapping")
+                LocalizedMapping? localizedMapping = viewParameter.ApiType.Equals("mapping")
                     ? productConfigService.GetLocalizedMapping(locale, viewParameterName, parameter)
                     : null;
 
@@ -138,7 +138,7 @@ public class ViewDataFactory : IViewDataFactory
                     ApiParameter = parameter,
                     LocalizedName = localizedParameterName,
                     LocalizedEnum = localizedEnum,
-                    LocalizedMapping = localizedMask,
+                    LocalizedMapping = localizedMapping,
                     RangeMapping = localizedRange
                 });
             }
