@@ -22,17 +22,15 @@ public abstract partial class AbstractTerminalCommand : ITerminalCommand
     protected AbstractTerminalCommand(IEnumerable<object>? args, Dictionary<int, string>? parameterConfig = null)
     {
         Args = (args ?? []).Select(arg => $"{arg}").ToList();
-        params_im = parameterConfig ?? [];
+        ParameterNameIdMap = parameterConfig ?? [];
     }
 
     public IEnumerable<string> Args { get; }
 
     /// <summary>
-    /// Parameter id to parameter name; <see cref="ParameterNameIdMap"/> is the same map.
+    /// Parameter id to parameter name.
     /// </summary>
-    protected Dictionary<int, string> params_im { get; }
-
-    protected Dictionary<int, string> ParameterNameIdMap => params_im;
+    protected Dictionary<int, string> ParameterNameIdMap { get; }
 
     /// <summary>
     /// The command's word on the terminal: the <see cref="TerminalCommandType"/> member name in

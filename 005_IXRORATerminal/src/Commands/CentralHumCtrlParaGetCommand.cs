@@ -11,7 +11,7 @@ namespace IXRORA.Terminal.Commands
 
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.CentralHumCtrlParaGet;
 
-        public override IEnumerable<string> SupportedParameterList => params_im.Values;
+        public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
 
         public override IEnumerable<ITerminalDeviceParameter> ParseTerminalOutput(string terminalOutput)
         {
@@ -31,7 +31,7 @@ namespace IXRORA.Terminal.Commands
 
                 // Lines whose id is not in the configured map are dropped, so the map limits which
                 // readings are reported.
-                if (!params_im.TryGetValue(id, out string? paramName)) continue;
+                if (!ParameterNameIdMap.TryGetValue(id, out string? paramName)) continue;
 
                 // Digits only are captured, so the long parse cannot meet a sign or decimal point;
                 // a number too long for a long still throws.

@@ -8,7 +8,7 @@ namespace IXRORA.Terminal.Commands
         {
         }
 
-        public override IEnumerable<string> SupportedParameterList => params_im.Values;
+        public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
 
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.CentralHumCtrlParaSet;
 
@@ -29,7 +29,7 @@ namespace IXRORA.Terminal.Commands
             if (!(Args.Count() == 2)) throw new ArgumentException("Arg count must be 2");
             if (!int.TryParse(Args.ElementAt(0), out int id)) throw new ArgumentException("Arg 0 must be integer");
             if (!int.TryParse(Args.ElementAt(1), out int value)) throw new ArgumentException("Arg 1 must be integer");
-            if (!params_im.ContainsKey(id)) throw new ArgumentException($"parameter ID '{id}' is invalid");
+            if (!ParameterNameIdMap.ContainsKey(id)) throw new ArgumentException($"parameter ID '{id}' is invalid");
         }
     }
 }

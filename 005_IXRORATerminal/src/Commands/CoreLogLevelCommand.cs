@@ -13,7 +13,7 @@ namespace IXRORA.Terminal.Commands
 
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.CoreLogLevel;
 
-        public override IEnumerable<string> SupportedParameterList => params_im.Values;
+        public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
 
         /// <summary>
         /// The reply is not parsed; no parameters are returned.

@@ -42,7 +42,7 @@ namespace IXRORA.Terminal.Commands
 
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.IoParaGet;
 
-        public override IEnumerable<string> SupportedParameterList => params_im.Values;
+        public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
 
         /// <summary>
         /// Numbers come out as numbers, addresses and versions as text; a range is kept when printed.
@@ -54,7 +54,7 @@ namespace IXRORA.Terminal.Commands
             foreach (string line in GetLines(terminalOutput))
             {
                 Match match = ParameterPattern().Match(line);
-                if (match.Success && params_im.TryGetValue(int.Parse(match.Groups["id"].Value), out string? name))
+                if (match.Success && ParameterNameIdMap.TryGetValue(int.Parse(match.Groups["id"].Value), out string? name))
                 {
                     string value = match.Groups["value"].Value;
                     bool hasRange = match.Groups["min"].Success;

@@ -19,7 +19,7 @@ namespace IXRORA.Terminal.Commands
 
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.NodeParaGet;
 
-        public override IEnumerable<string> SupportedParameterList => params_im.Values;
+        public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
 
         public override IEnumerable<ITerminalDeviceParameter> ParseTerminalOutput(string terminalOutput)
         {
@@ -29,7 +29,7 @@ namespace IXRORA.Terminal.Commands
             {
                 Match match = ParameterPattern().Match(line);
                 // Ids missing from the map are dropped.
-                if (match.Success && params_im.TryGetValue(int.Parse(match.Groups["id"].Value), out string? name))
+                if (match.Success && ParameterNameIdMap.TryGetValue(int.Parse(match.Groups["id"].Value), out string? name))
                 {
                     parameters.Add(new()
                     {

@@ -11,7 +11,7 @@ namespace IXRORA.Terminal.Commands
 
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.NodeReset;
 
-        public override IEnumerable<string> SupportedParameterList => params_im.Values;
+        public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
 
         public override IEnumerable<ITerminalDeviceParameter> ParseTerminalOutput(string terminalOutput)
         {

@@ -29,7 +29,7 @@ namespace IXRORA.Terminal.Commands
 
         public override TerminalCommandType TerminalCommandType => TerminalCommandType.SensorCtrlParaGet;
 
-        public override IEnumerable<string> SupportedParameterList => params_im.Values;
+        public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
 
         public override IEnumerable<ITerminalDeviceParameter> ParseTerminalOutput(string terminalOutput)
         {
@@ -38,7 +38,7 @@ namespace IXRORA.Terminal.Commands
             foreach (string line in GetLines(terminalOutput))
             {
                 Match match = ParameterPattern().Match(line);
-                if (match.Success && params_im.TryGetValue(int.Parse(match.Groups["id"].Value), out string? name))
+                if (match.Success && ParameterNameIdMap.TryGetValue(int.Parse(match.Groups["id"].Value), out string? name))
                 {
                     parameters.Add(new()
                     {
