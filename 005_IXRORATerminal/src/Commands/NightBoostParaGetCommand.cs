@@ -38,11 +38,11 @@ public partial class NightBoostParaGetCommand : AbstractTerminalCommand
     [GeneratedRegex(@"^6\.\s+TIME\s+STOP\s+(?<time>\d+)\s+\(\s*\d+u\d+\)\s+\[(?<min>\d+):(?<inc>\d+):(?<max>\d+)\]$", RegexOptions.IgnoreCase)]
     public static partial Regex TimeStopPattern1();
     /// <summary>
-    /// Unlike the other patterns this one and FlowLvlReqMax1Pattern2 are case-sensitive, so "cutoff
+    /// Unlike the other patterns this one and FlowLvlReqMaxPattern2 are case-sensitive, so "cutoff
     /// request" in lowercase is not matched.
     /// </summary>
     [GeneratedRegex(@"^7\.\s+CUTOFF\s+REQUEST\s+(?<percent>\d+)%\s+\[(?<min>\d+):(?<inc>\d+):(?<max>\d+)\]$")]
-    public static partial Regex FlowLvlReqMax1Pattern1();
+    public static partial Regex FlowLvlReqMaxPattern1();
     [GeneratedRegex(@"^1\.\s+ACTIVE\s+:\s+(?<isenabled>FALSE|TRUE)$", RegexOptions.IgnoreCase)]
     public static partial Regex EnablePattern2();
     [GeneratedRegex(@"^2\.\s+TEMPERATURE\s+SETPOINT\s+:\s+(?<temp>\d+)", RegexOptions.IgnoreCase)]
@@ -56,7 +56,7 @@ public partial class NightBoostParaGetCommand : AbstractTerminalCommand
     [GeneratedRegex(@"^6\.\s+STOP\s+TIME\s+:\s+(?<hours>\d+):(?<minutes>\d+)", RegexOptions.IgnoreCase)]
     public static partial Regex TimeStopPattern2();
     [GeneratedRegex(@"^7\.\s+CUTOFF\s+REQUEST\s+:\s+(?<percent>\d+)")]
-    public static partial Regex FlowLvlReqMax1Pattern2();
+    public static partial Regex FlowLvlReqMaxPattern2();
     public override TerminalCommandType TerminalCommandType => TerminalCommandType.NightBoostParaGet;
 
     public override IEnumerable<string> SupportedParameterList => ParameterNameIdMap.Values;
@@ -300,8 +300,8 @@ public partial class NightBoostParaGetCommand : AbstractTerminalCommand
     public static void ParseFlowLvlReqMax(string line, List<TerminalDeviceParameter> parameters)
     {
         string name = "NightBoost.General.FlowLvlReqMax";
-        Match match1 = FlowLvlReqMax1Pattern1().Match(line);
-        Match match2 = FlowLvlReqMax1Pattern2().Match(line);
+        Match match1 = FlowLvlReqMaxPattern1().Match(line);
+        Match match2 = FlowLvlReqMaxPattern2().Match(line);
         if (match1.Success)
         {
             var req = long.Parse(match1.Groups["percent"].Value);
