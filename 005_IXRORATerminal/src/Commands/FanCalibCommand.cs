@@ -32,7 +32,7 @@ namespace IXRORA.Terminal.Commands
             // those lines.
             IEnumerable<string> filteredLines = lines.Where(line => line.Contains('|'));
 
-            // Step 1: detect headers
+            // Detect headers
             for (int index = 0; index < filteredLines.Count() - 1; index++)
             {
                 // ElementAt re-runs the Where filter on every call, so cost grows with the square
@@ -45,7 +45,7 @@ namespace IXRORA.Terminal.Commands
                     // match, that header gives nothing.
                     string nextLine = filteredLines.ElementAt(index + 1);
 
-                    // Step 2: Match values
+                    // Match values
                     Match match = RowPattern().Match(nextLine);
 
                     if (match.Success)
