@@ -22,19 +22,19 @@ public partial class FanInfoCommand : AbstractTerminalCommand
     public override IEnumerable<ITerminalDeviceParameter> ParseTerminalOutput(string terminalOutput)
     {
         var params_ = new List<TerminalDeviceParameter>();
-        var m = FanInfoPattern().Match(terminalOutput);
+        var match = FanInfoPattern().Match(terminalOutput);
 
         // Without both headers no reading is returned at all, not even a partial one.
-        if (!m.Success) return params_;
+        if (!match.Success) return params_;
         // Output line #1 should be EHA
-        var entry1 = m.Groups["eha"].Value.Trim();
+        var ehaBlock = match.Groups["eha"].Value.Trim();
         // Output line #2 should be SUP
-        var entry2 = m.Groups["sup"].Value.Trim();
+        var supBlock = match.Groups["sup"].Value.Trim();
 
         // Each block is searched separately, so a missing Actual line in one block drops only that
         // fan's reading.
-        var ehaSpeed = ActualSpeedPattern().Match(entry1);
-        var supSpeed = ActualSpeedPattern().Match(entry2);
+        var ehaSpeed = ActualSpeedPattern().Match(ehaBlock);
+        var supSpeed = ActualSpeedPattern().Match(supBlock);
 
         if (ehaSpeed.Success)
         {
