@@ -17,16 +17,16 @@ namespace IXRORA.Terminal.Commands
         
         public override IEnumerable<ITerminalDeviceParameter> ParseTerminalOutput(string terminalOutput)
         {
-            var stringList = new List<string>();
+            var errorCodes = new List<string>();
             var lines = GetLines(terminalOutput);
 
             // Only rows starting with digits, optional spaces and a pipe count as fault rows.
             // Headers and other text are ignored.
             var activeErrors = lines.Where(p => Regex.IsMatch(p, @"^\d+\s*\|"));
 
-            foreach (var e in activeErrors)
+            foreach (var errorLine in activeErrors)
             {
-                var items = e.Split('|').Select(val => val.Trim()).ToList();
+                var items = errorLine.Split('|').Select(val => val.Trim()).ToList();
                 // Needs at least five pipe-separated columns and a non-empty fifth column,
                 // otherwise this throws. A "-" type skips the row.
                 var type = items[4].First().ToString().ToUpper();
@@ -36,21 +36,19 @@ namespace IXRORA.Terminal.Commands
                 // For example, type "E" and code column "12" give "E12".
                 var errorCode = $"{type}{items[2]}";
 
-                stringList.Add(errorCode);
+                errorCodes.Add(errorCode);
             }
 
             // There is always exactly one Diag.Errors entry, with an empty list when no faults are
             // active.
-            IEnumerable<ITerminalDeviceParameter> deviceParameterList =
+            return
             [
                 new TerminalDeviceParameter()
                 {
                     Name = "Diag.Errors",
-                    Value = stringList
+                    Value = errorCodes
                 }
             ];
-
-            return deviceParameterList;
         }
 
         public override void ValidateArgs()
