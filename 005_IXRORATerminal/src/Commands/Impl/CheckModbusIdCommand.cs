@@ -10,7 +10,7 @@ namespace IXRORA.Terminal.Commands.Impl
     [SuppressMessage("Minor Code Smell", "S6580:Use a format provider when parsing date and time", Justification = "<Pending>")]
     public partial class CheckModbusIdCommand : ICommand
     {
-        private readonly ISerialPortReader _sv;
+        private readonly ISerialPortReader _serialPortReader;
         private readonly AppSettings _appSettings;
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace IXRORA.Terminal.Commands.Impl
             ISerialPortReader serialPortReader,
             IOptions<AppSettings> optionsAccessor)
         {          
-            _sv = serialPortReader ?? throw new ArgumentNullException(nameof(serialPortReader));
+            _serialPortReader = serialPortReader ?? throw new ArgumentNullException(nameof(serialPortReader));
             _appSettings = optionsAccessor.Value ?? throw new ArgumentNullException(nameof(optionsAccessor));
         }
 
@@ -49,7 +49,7 @@ namespace IXRORA.Terminal.Commands.Impl
             try
             {              
                 var timeout = (int)_appSettings.WaitTimeout.TotalMilliseconds;                              
-                var receivedText = await _sv.SendCommandAsync(
+                var receivedText = await _serialPortReader.SendCommandAsync(
                     "ZINI",
                     commandExecutionContext,
                     timeout,

@@ -10,7 +10,7 @@ namespace IXRORA.Terminal.Commands.Impl
     [SuppressMessage("Minor Code Smell", "S6580:Use a format provider when parsing date and time", Justification = "<Pending>")]
     public partial class CheckRemainingLifetimeCommand : ICommand
     {
-        private readonly ISerialPortReader _sv;
+        private readonly ISerialPortReader _serialPortReader;
         private readonly AppSettings _appSettings;
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace IXRORA.Terminal.Commands.Impl
             ISerialPortReader serialPortReader,
             IOptions<AppSettings> optionsAccessor)
         {           
-            _sv = serialPortReader ?? throw new ArgumentNullException(nameof(serialPortReader));
+            _serialPortReader = serialPortReader ?? throw new ArgumentNullException(nameof(serialPortReader));
             _appSettings = optionsAccessor.Value ?? throw new ArgumentNullException(nameof(optionsAccessor));
         }
 
@@ -52,7 +52,7 @@ namespace IXRORA.Terminal.Commands.Impl
             {              
                 // The timeout is converted to whole milliseconds; 2.5 s gives 2500.
                 var timeout = (int)_appSettings.WaitTimeout.TotalMilliseconds;                            
-                var receivedText = await _sv.SendCommandAsync("ZINI D1 D2", commandExecutionContext, timeout, cancellationToken);               
+                var receivedText = await _serialPortReader.SendCommandAsync("ZINI D1 D2", commandExecutionContext, timeout, cancellationToken);               
 
                 // The reply is split on Environment.NewLine. The pattern is anchored with ^, so
                 // the label must open one of these lines.

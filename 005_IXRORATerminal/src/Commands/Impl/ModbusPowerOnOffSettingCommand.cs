@@ -32,7 +32,7 @@ namespace IXRORA.Terminal.Commands.Impl
             // returns.
             using var scope = _services.CreateScope();
 
-            var sv = scope.ServiceProvider.GetRequiredService<ISerialPortReader>();
+            var serialPortReader = scope.ServiceProvider.GetRequiredService<ISerialPortReader>();
 
             var terminalType = commandExecutionContext.TerminalType;
             // Any selector other than ModbusPowerOn is treated as power off.
@@ -47,34 +47,34 @@ namespace IXRORA.Terminal.Commands.Impl
                 // send "ZPWL B" with a numeric argument that depends on the board.
                 if (terminalType == TerminalType.Vivotek)
                 {
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         board == "S" ? "ZPWL B" : "ZPWL", 
                         commandExecutionContext, 
                         cancellationToken);
 
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         isPowerOn ? "ZPNS 1" : "ZPNS 0",
                         commandExecutionContext, 
                         cancellationToken);
 
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         board == "S" ? "ZPWL2 B" : "ZPWL2", 
                         commandExecutionContext, 
                         cancellationToken);
                 }
                 else
                 {
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         board == "S" ? "ZPWL B 4" : "ZPWL B 3", 
                         commandExecutionContext, 
                         cancellationToken);
 
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         isPowerOn ? "ZPNS 1" : "ZPNS 0",
                         commandExecutionContext, 
                         cancellationToken);
 
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         board == "S" ? "ZPWL B 6" : "ZPWL B 3", 
                         commandExecutionContext, 
                         cancellationToken);

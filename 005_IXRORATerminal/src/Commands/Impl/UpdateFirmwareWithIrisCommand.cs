@@ -27,8 +27,8 @@ namespace IXRORA.Terminal.Commands.Impl
         {
             using var scope = _services.CreateScope();
 
-            var my = scope.ServiceProvider.GetRequiredService<IModbusYModemClient>();
-            var sv = scope.ServiceProvider.GetRequiredService<ISerialPortReader>();
+            var yModemClient = scope.ServiceProvider.GetRequiredService<IModbusYModemClient>();
+            var serialPortReader = scope.ServiceProvider.GetRequiredService<ISerialPortReader>();
 
             try
             {
@@ -37,7 +37,7 @@ namespace IXRORA.Terminal.Commands.Impl
                 // any other selector picks the 1 variant.
                 if (commandExecutionContext.TerminalType == TerminalType.Autel)
                 {
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         commandExecutionContext.Selector == KnownSelectors.Commands.UpdateFirmwareWithIrisMain 
                             ? "AT+BT0" 
                             : "AT+BI1", 
@@ -46,7 +46,7 @@ namespace IXRORA.Terminal.Commands.Impl
                 }
                 else
                 {
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         commandExecutionContext.Selector == KnownSelectors.Commands.UpdateFirmwareWithIrisMain 
                             ? "B0" 
                             : "B1",
@@ -55,7 +55,7 @@ namespace IXRORA.Terminal.Commands.Impl
                 }
 
                 // Runs only if the select command did not throw.
-                await my.CopyFileAsync(
+                await yModemClient.CopyFileAsync(
                     commandExecutionContext,
                     cancellationToken);
 

@@ -28,8 +28,8 @@ namespace IXRORA.Terminal.Commands.Impl
         {           
             using var scope = _services.CreateScope();
 
-            var my = scope.ServiceProvider.GetRequiredService<IModbusYModemClient>();
-            var sv = scope.ServiceProvider.GetRequiredService<ISerialPortReader>();
+            var yModemClient = scope.ServiceProvider.GetRequiredService<IModbusYModemClient>();
+            var serialPortReader = scope.ServiceProvider.GetRequiredService<ISerialPortReader>();
 
             try
             {
@@ -37,17 +37,17 @@ namespace IXRORA.Terminal.Commands.Impl
                 // types send "ZPWL" first.
                 if (commandExecutionContext.TerminalType == TerminalType.Autel)
                 {
-                    await sv.SendCommandAsync("AT+BOOTIAP", commandExecutionContext, cancellationToken);
+                    await serialPortReader.SendCommandAsync("AT+BOOTIAP", commandExecutionContext, cancellationToken);
                 }
                 else if (commandExecutionContext.TerminalType == TerminalType.Vivotek)
                 {
-                    await sv.SendCommandAsync("ZINI N", commandExecutionContext, cancellationToken);                  
-                    await sv.SendCommandAsync("ZINI R", commandExecutionContext, cancellationToken);                  
-                    await sv.SendCommandAsync("ZINI Y", commandExecutionContext, cancellationToken);
+                    await serialPortReader.SendCommandAsync("ZINI N", commandExecutionContext, cancellationToken);                  
+                    await serialPortReader.SendCommandAsync("ZINI R", commandExecutionContext, cancellationToken);                  
+                    await serialPortReader.SendCommandAsync("ZINI Y", commandExecutionContext, cancellationToken);
                 }
                 else
                 {
-                    await sv.SendCommandAsync(
+                    await serialPortReader.SendCommandAsync(
                         commandExecutionContext.Board == "S" ? "ZPWL B" : "ZPWL", 
                         commandExecutionContext, 
                         cancellationToken);
@@ -56,21 +56,21 @@ namespace IXRORA.Terminal.Commands.Impl
                     // per board.
                     if (commandExecutionContext.Board == "S")
                     {
-                        await sv.SendCommandAsync("ZINI R", commandExecutionContext, cancellationToken);
-                        await sv.SendCommandAsync("ZINI Y", commandExecutionContext, cancellationToken);
-                        await sv.SendCommandAsync("ZINI N", commandExecutionContext, cancellationToken);
+                        await serialPortReader.SendCommandAsync("ZINI R", commandExecutionContext, cancellationToken);
+                        await serialPortReader.SendCommandAsync("ZINI Y", commandExecutionContext, cancellationToken);
+                        await serialPortReader.SendCommandAsync("ZINI N", commandExecutionContext, cancellationToken);
                     }
                     else
                     {
-                        await sv.SendCommandAsync("ZINI N", commandExecutionContext, cancellationToken);
-                        await sv.SendCommandAsync("ZINI R", commandExecutionContext, cancellationToken);
-                        await sv.SendCommandAsync("ZINI Y", commandExecutionContext, cancellationToken);                        
+                        await serialPortReader.SendCommandAsync("ZINI N", commandExecutionContext, cancellationToken);
+                        await serialPortReader.SendCommandAsync("ZINI R", commandExecutionContext, cancellationToken);
+                        await serialPortReader.SendCommandAsync("ZINI Y", commandExecutionContext, cancellationToken);                        
                     }
                 }
                 
                 // Runs only after every preparation command completed. Any exception above skips
                 // the copy and goes to the catch.
-                await my.CopyFileAsync(
+                await yModemClient.CopyFileAsync(
                     commandExecutionContext, 
                     cancellationToken);    
                 
