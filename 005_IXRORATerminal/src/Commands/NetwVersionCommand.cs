@@ -36,13 +36,13 @@ namespace IXRORA.Terminal.Commands;
                     throw new IOException($"{CommandName}: Failed to parse node ID '{lineProps[0]}'");
 
                 // A version cell with no word character is stored as null.
-                string? serialBoard = Regex.IsMatch(lineProps[1], @"\w+") ? lineProps[1] : null;
+                string? swVersion = Regex.IsMatch(lineProps[1], @"\w+") ? lineProps[1] : null;
 
                 parameters.Add(new TerminalDeviceParameter
                 {
                     Key = nodeId,
                     Name = "General.SwVersion",
-                    Value = serialBoard
+                    Value = swVersion
                 });
             }
             return parameters;
