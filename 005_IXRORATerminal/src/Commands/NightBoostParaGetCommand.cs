@@ -253,10 +253,10 @@ public partial class NightBoostParaGetCommand : AbstractTerminalCommand
         else if (match2.Success)
         {
             var hours = long.Parse(match2.Groups["hours"].Value);
-            var min = long.Parse(match2.Groups["minutes"].Value);
+            var minutes = long.Parse(match2.Groups["minutes"].Value);
             // Clock time becomes minutes since midnight, e.g. 22:00 gives 1320 and 06:00 gives
             // 360; the max of 1439 is 23:59.
-            long timeInMin = hours * 60 + min;
+            long timeInMin = hours * 60 + minutes;
             // Values explicitly taken from V4.56 MMI code
             parameters.Add(new TerminalDeviceParameter
             {
@@ -283,8 +283,8 @@ public partial class NightBoostParaGetCommand : AbstractTerminalCommand
         else if (match2.Success)
         {
             var hours = long.Parse(match2.Groups["hours"].Value);
-            var min = long.Parse(match2.Groups["minutes"].Value);
-            long timeInMin = hours * 60 + min;
+            var minutes = long.Parse(match2.Groups["minutes"].Value);
+            long timeInMin = hours * 60 + minutes;
             // Values explicitly taken from V4.56 MMI code
             parameters.Add(new TerminalDeviceParameter
             {
