@@ -30,19 +30,19 @@ namespace IXRORA.Terminal.Commands
             if (SwVersionPattern().IsMatch(terminalOutput))
             {
                 // Only the first occurrence in the output is used.
-                var matches = SwVersionPattern().Matches(terminalOutput)[0].Groups;
+                var groups = SwVersionPattern().Matches(terminalOutput)[0].Groups;
 
                 // \d also matches non-ASCII digits, which int.TryParse rejects. That case raises
                 // an IOException.
-                if (!int.TryParse(matches["productId"].Value, out var productId))
+                if (!int.TryParse(groups["productId"].Value, out var productId))
                     throw new IOException("failed to parse product id");
 
                 // The version value is the whole match including the product id, for example
                 // "12345.1.2.3", not the revision alone.
-                list.Add(new TerminalDeviceParameter() { Name = "General.Board.SwVersionBox", Value = matches[0].Value });
+                list.Add(new TerminalDeviceParameter() { Name = "General.Board.SwVersionBox", Value = groups[0].Value });
                 list.Add(new TerminalDeviceParameter() { Name = "General.Board.ProductIdBox", Value = productId });
                 // The same values are repeated under Key 1.
-                list.Add(new TerminalDeviceParameter() { Key = 1, Name = "General.SwVersion", Value = matches[0].Value });
+                list.Add(new TerminalDeviceParameter() { Key = 1, Name = "General.SwVersion", Value = groups[0].Value });
                 list.Add(new TerminalDeviceParameter() { Key = 1, Name = "General.ProductId", Value = productId });
             }
 
