@@ -26,9 +26,9 @@ namespace IXRORA.Terminal.Commands
             {
                 // Only the text after the first marker is scanned; index 1 exists because the
                 // marker was found.
-                string[] outputSubPart = terminalOutput.Split(marker);
-                string subPart1 = outputSubPart[1];
-                IEnumerable<string> lines = GetLines(subPart1);
+                string[] outputParts = terminalOutput.Split(marker);
+                string textAfterMarker = outputParts[1];
+                IEnumerable<string> lines = GetLines(textAfterMarker);
                 // A row reads address, N2M hex byte, then in parentheses the hop count and N2H hex
                 // byte, e.g. "5 - 0x3C ( 1 - 0x41" gives address 5, N2M 0x3C, hop 1, N2H 0x41.
                 string rowPattern = @"^(?<addr>\d+)\s+-\s+0x(?<n2m>([A-F]|[0-9])+)\s+\(\s+(?<hoprf>\d+)\s+-\s+0x(?<n2h>([A-F]|[0-9])+)";
