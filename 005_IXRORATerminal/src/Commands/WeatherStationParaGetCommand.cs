@@ -1,4 +1,5 @@
 using System;
+using IXRORA.Common;
 using IXRORA.Terminal.Models;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,7 +33,7 @@ namespace IXRORA.Terminal.Commands
                 new TerminalDeviceParameter()
                 {
                     Name = "General.SubType",
-                    Value = match.Success ? long.Parse(match.Groups["subtype"].Value) : 2
+                    Value = match.Success ? long.Parse(match.Groups["subtype"].Value) : SubTypeConstants.WX_PAPOUCH
                 }
             ];
 
