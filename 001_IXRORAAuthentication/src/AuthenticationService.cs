@@ -258,8 +258,8 @@ public class AuthenticationService : IAuthenticationService
 
         // The cache file name comes from the stage configuration, so each stage keeps its own
         // cache file in the app data directory.
-        MsalCacheHelper msalcachehelper = await MsalCacheHelper.CreateAsync(storageProperties);
-        msalcachehelper.RegisterCache(PublicClientApplication.UserTokenCache);
+        MsalCacheHelper msalCacheHelper = await MsalCacheHelper.CreateAsync(storageProperties);
+        msalCacheHelper.RegisterCache(PublicClientApplication.UserTokenCache);
 
         return await PublicClientApplication.GetAccountsAsync();
     }
