@@ -73,8 +73,7 @@ namespace IXRORA.Common.TaskQueue
         public async ValueTask<Tuple<Func<CancellationToken, ValueTask>, CancellationToken>> DequeueAsync(
             CancellationToken cancellation)
         {
-            var workItem = await _queue.ReceiveAsync(cancellation);
-            return workItem;
+            return await _queue.ReceiveAsync(cancellation);
         }
 
         public Task EnqueueAsync(Func<CancellationToken, ValueTask> workItem, CancellationToken cancellation)
