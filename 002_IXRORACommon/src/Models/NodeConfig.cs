@@ -19,6 +19,6 @@ public class NodeConfig(int nodeId) : Dictionary<string, ConfigParameter>, IApiP
     public Dictionary<string, object?> ToSnapshotDictionary() => new()
     {
         ["nodeId"] = NodeId,
-        ["parameters"] = this.ToDictionary(p => p.Key, p => (object)p.Value)
+        ["parameters"] = this.ToDictionary(p => p.Key, p => p.Value)
     };
 }

@@ -22,6 +22,6 @@ public class SystemConfig : Dictionary<string, Dictionary<string, Dictionary<str
 
     public Dictionary<string, object?> ToSnapshotDictionary() => new()
     {
-        ["parameters"] = this.ToDictionary(m => m.Key, m => (object)m.Value)
+        ["parameters"] = this.ToDictionary(m => m.Key, m => m.Value)
     };
 }
