@@ -112,13 +112,13 @@ public class InterventionView : LocalizedComponentBase, IDisposable
 
         Common.Models.ApiParameter? boxNameParam = this.StartData.SystemInfo.GetApiParameter("General.Board.BoxName");
         Common.Models.ApiParameter? boxSubTypeNameParam = this.StartData.SystemInfo.GetApiParameter("General.Board.BoxSubTypeName");
-        Common.Models.ApiParameter? boxProductId = this.StartData.SystemInfo.GetApiParameter("General.Board.ProductIdBox");
+        Common.Models.ApiParameter? boxProductIdParam = this.StartData.SystemInfo.GetApiParameter("General.Board.ProductIdBox");
 
         this.BoxName = $"{boxNameParam?.Value}";
         this.BoxSubTypeName = $"{boxSubTypeNameParam?.Value}";
         // Convert.ToInt32 gives 0 when the parameter is missing; a value that is not numeric
         // throws here, outside the try below.
-        this.BoxProductId = Convert.ToInt32(boxProductId?.Value);
+        this.BoxProductId = Convert.ToInt32(boxProductIdParam?.Value);
 
         // Each load runs between enabling and disabling the cache, and every handler clears it
         // first, so data cached for one load does not carry over to the next.

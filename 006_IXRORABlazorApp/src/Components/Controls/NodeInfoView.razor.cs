@@ -262,7 +262,7 @@ public class NodeInfoView : LocalizedComponentBase
         int nodeId = NodeInfo.NodeId;
         // A missing SubType parameter gives Convert.ToInt32(null) = 0, so the lookup then gets
         // sub-type 0. A value that isn't numeric throws FormatException.
-        int boxSubType = Convert.ToInt32(NodeInfo.GetApiParameter("General.SubType")?.Value);
+        int nodeSubTypeId = Convert.ToInt32(NodeInfo.GetApiParameter("General.SubType")?.Value);
 
         // Null match fields are passed as empty strings, so the asset lookup never receives null.
         NodeImageFilePath = AssetService.GetNodeImage(
@@ -271,7 +271,7 @@ public class NodeInfoView : LocalizedComponentBase
             ApiMatch.NetworkType ?? "",
             ApiMatch.BoxName ?? "",
             ApiMatch.BoxSubTypeName ?? "",
-            boxSubType
+            nodeSubTypeId
         );
     }
     #endregion

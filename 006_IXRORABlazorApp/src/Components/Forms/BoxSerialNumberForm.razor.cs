@@ -77,8 +77,8 @@ namespace IXRORA.BlazorApp.Components.Forms
         /// </summary>
         protected override void OnParametersSet()
         {
-            var productDetails = ProductConfigService.GetFormLocalization(LocaleManager.CurrentLocale, "ProjectDetails");
-            LabelName = productDetails?.FormFields["NornetixBoxSerialNumber"] ?? "NornetixBoxSerialNumber";
+            var projectDetailsForm = ProductConfigService.GetFormLocalization(LocaleManager.CurrentLocale, "ProjectDetails");
+            LabelName = projectDetailsForm?.FormFields["NornetixBoxSerialNumber"] ?? "NornetixBoxSerialNumber";
             base.OnParametersSet();
         }
 

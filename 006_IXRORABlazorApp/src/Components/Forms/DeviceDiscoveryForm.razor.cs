@@ -56,8 +56,8 @@ namespace IXRORA.BlazorApp.Components.Forms
 
         protected override void OnParametersSet()
         {
-            var productDetails = GetFormLocalization("ProjectDetails");
-            LabelName = productDetails.FormFields["NornetixBoxSerialNumber"];
+            var projectDetailsForm = GetFormLocalization("ProjectDetails");
+            LabelName = projectDetailsForm.FormFields["NornetixBoxSerialNumber"];
         }
 
         private async Task Submit()

@@ -66,7 +66,7 @@ public class StartPage : LocalizedComponentBase, IDisposable
         await base.OnInitializedAsync();
     }
 
-    private void ProjectService_ReportUploaded(InterventionReport obj)
+    private void ProjectService_ReportUploaded(InterventionReport report)
     {
         // Example: 5 queued at start and 3 left gives 5 - 3 + 1 = 3, shown as "3 of 5".
         SpinnerMessage = string.Format(GetLocalizedUiElement("UI_StartScreen_Uploading_Intervention", "Uploading Intervention"), _uploadStartCount - QueueCount + 1, _uploadStartCount);
