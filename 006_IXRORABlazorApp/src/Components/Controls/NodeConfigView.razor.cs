@@ -135,7 +135,7 @@ public class NodeConfigView : LocalizedComponentBase
                 builder.OpenComponent<ConfigParameterView>(15);
                 builder.AddComponentParameter(16, "LocalizedParameter", parameter);
                 builder.AddComponentParameter(17, "OnUpdate",
-                    EventCallback.Factory.Create<ConfigViewUpdateEvent>(this, cvu => OnClickUpdate(cvu, category.Key)));
+                    EventCallback.Factory.Create<ConfigViewUpdateEvent>(this, update => OnClickUpdate(update, category.Key)));
                 builder.CloseComponent();
             }
         }
@@ -185,13 +185,13 @@ public class NodeConfigView : LocalizedComponentBase
 
             // A null match means the parameter is not in the rebuilt view. In that case no status
             // message is set, and the message cleared above stays empty.
-            LocalizedViewParameter? lvp = ViewData[category].ViewParameters
+            LocalizedViewParameter? updatedParameter = ViewData[category].ViewParameters
                 .FirstOrDefault(c => c.ApiBody == update.ApiBody);
 
-            if (lvp is not null)
+            if (updatedParameter is not null)
             {
                 // Display the result message
-                StatusMessage = $"Node config updated: ({localizedCategoryName}) {lvp.LocalizedName} => {lvp.LocalizedValue}";
+                StatusMessage = $"Node config updated: ({localizedCategoryName}) {updatedParameter.LocalizedName} => {updatedParameter.LocalizedValue}";
             }
         }
         catch (Exception)

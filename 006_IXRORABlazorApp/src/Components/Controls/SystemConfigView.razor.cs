@@ -77,12 +77,12 @@ public class SystemConfigView : LocalizedComponentBase
         // The API body must contain three dotted word parts, for example "a.b.c" gives module "a",
         // sub-module "b" and parameter "c". If there is no match the update is ignored and no
         // message is shown.
-        Match m = Regex.Match(update.ApiBody, @"(?<module>\w+)\.(?<subModule>\w+)\.(?<parameter>\w+)");
-        if (m.Success)
+        Match match = Regex.Match(update.ApiBody, @"(?<module>\w+)\.(?<subModule>\w+)\.(?<parameter>\w+)");
+        if (match.Success)
         {
-            string moduleName = m.Groups["module"].Value;
-            string subModuleName = m.Groups["subModule"].Value;
-            string parameterName = m.Groups["parameter"].Value;
+            string moduleName = match.Groups["module"].Value;
+            string subModuleName = match.Groups["subModule"].Value;
+            string parameterName = match.Groups["parameter"].Value;
             object parameterValue = update.Value;
 
             // Read before the call because the view data is rebuilt after a success, and the catch
@@ -98,9 +98,9 @@ public class SystemConfigView : LocalizedComponentBase
 
                 // The status shows the value read back from the device, not the value that was
                 // entered. If the parameter is gone after the rebuild, no status message is set.
-                var lvp = ViewData[category].ViewParameters.FirstOrDefault(c => c.ApiBody == update.ApiBody);
-                if (lvp != null)
-                    StatusMessage = $"System config updated: ({localizedCategoryName}) {lvp.LocalizedName} => {lvp.LocalizedValue}";
+                var updatedParameter = ViewData[category].ViewParameters.FirstOrDefault(c => c.ApiBody == update.ApiBody);
+                if (updatedParameter != null)
+                    StatusMessage = $"System config updated: ({localizedCategoryName}) {updatedParameter.LocalizedName} => {updatedParameter.LocalizedValue}";
             }
             catch (Exception)
             {
@@ -143,7 +143,7 @@ public class SystemConfigView : LocalizedComponentBase
                 builder.AddComponentParameter(16, "LocalizedParameter", parameter);
                 // category.Key is the key of the current category, so the update handler can find
                 // this category's view data again.
-                builder.AddComponentParameter(17, "OnUpdate", EventCallback.Factory.Create<ConfigViewUpdateEvent>(this, vp => OnClickUpdate(vp, category.Key)));
+                builder.AddComponentParameter(17, "OnUpdate", EventCallback.Factory.Create<ConfigViewUpdateEvent>(this, update => OnClickUpdate(update, category.Key)));
                 builder.CloseComponent();
             }
         }
