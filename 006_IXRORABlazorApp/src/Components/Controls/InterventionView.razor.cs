@@ -421,11 +421,9 @@ public class InterventionView : LocalizedComponentBase, IDisposable
         this.IsSettingsViewLoading = true;
         await InvokeAsync(StateHasChanged);
 
-        SystemInfo systemInfo = await this.DeviceClient.GetSystemInfoAsync(null, null, null, this.CancellationToken);
-        this.SystemInfo = systemInfo;
+        this.SystemInfo = await this.DeviceClient.GetSystemInfoAsync(null, null, null, this.CancellationToken);
 
-        SystemConfig systemConfig = await this.DeviceClient.GetSystemConfigAsync(null, null, null, this.CancellationToken);
-        this.SystemConfig = systemConfig;
+        this.SystemConfig = await this.DeviceClient.GetSystemConfigAsync(null, null, null, this.CancellationToken);
 
         this.IsBoxViewLoading = false;
         await InvokeAsync(StateHasChanged);

@@ -126,8 +126,7 @@ namespace IXRORA.BlazorApp.Components.Forms
                 if (AvailableDevices?.Count == 1)
                 {
                     // The ?? keeps the model from holding null.
-                    var singleSerial = GetSerialNumber(AvailableDevices[0]) ?? string.Empty;
-                    Model.SerialNumber = singleSerial;
+                    Model.SerialNumber = GetSerialNumber(AvailableDevices[0]) ?? string.Empty;
                     IsSearching = false;
                     await InvokeAsync(StateHasChanged);
                 }

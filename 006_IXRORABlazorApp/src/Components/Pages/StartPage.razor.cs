@@ -167,11 +167,10 @@ public class StartPage : LocalizedComponentBase, IDisposable
             builder.CloseComponent();
         }
 
-        var newVersion = NewAppVersion;
-        if (newVersion != null)
+        if (NewAppVersion != null)
         {
             builder.OpenComponent<UpdateAvailableModal>(3);
-            builder.AddComponentParameter(4, "NewVersion", newVersion);
+            builder.AddComponentParameter(4, "NewVersion", NewAppVersion);
             builder.AddComponentReferenceCapture(5, modal => UpdateModal = (UpdateAvailableModal)modal);
             builder.CloseComponent();
         }
