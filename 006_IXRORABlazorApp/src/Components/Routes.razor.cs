@@ -32,7 +32,7 @@ public partial class Routes : IDisposable
         base.OnParametersSet();
     }
 
-    private void AuthenticationStateProvider_AuthenticationStateChanged(System.Threading.Tasks.Task<AuthenticationState> task)
+    private void AuthenticationStateProvider_AuthenticationStateChanged(Task<AuthenticationState> task)
     {
         task.Wait();
         var authenticationState = task.Result;

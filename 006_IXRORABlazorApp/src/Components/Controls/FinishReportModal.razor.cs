@@ -10,7 +10,7 @@ public class FinishReportModal : LocalizedComponentBase
 {
     private const string ScopeAttribute = "b-xd7dwq55ns";
 
-    private IXRORA.BlazorApp.Components.Shared.ModalDialog ModalDialog { get; set; } = null;
+    private ModalDialog ModalDialog { get; set; } = null;
 
     [Parameter, EditorRequired]
     public EventCallback ModalClosed { get; set; }
@@ -52,7 +52,7 @@ public class FinishReportModal : LocalizedComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        builder.OpenComponent<IXRORA.BlazorApp.Components.Shared.ModalDialog>(0);
+        builder.OpenComponent<ModalDialog>(0);
         builder.AddComponentParameter(1, "Title", "");
         builder.AddComponentParameter(2, "OnClosed", EventCallback.Factory.Create(this, () => ModalClosed.InvokeAsync()));
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(content =>
@@ -88,7 +88,7 @@ public class FinishReportModal : LocalizedComponentBase
 
             content.CloseElement();
         }));
-        builder.AddComponentReferenceCapture(24, value => ModalDialog = (IXRORA.BlazorApp.Components.Shared.ModalDialog)value);
+        builder.AddComponentReferenceCapture(24, value => ModalDialog = (ModalDialog)value);
         builder.CloseComponent();
     }
 }

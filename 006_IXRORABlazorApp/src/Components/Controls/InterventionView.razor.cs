@@ -110,9 +110,9 @@ public class InterventionView : LocalizedComponentBase, IDisposable
         this.ErrorMessage = null;
         this.StatusMessage = null;
 
-        Common.Models.ApiParameter? boxNameParam = this.StartData.SystemInfo.GetApiParameter("General.Board.BoxName");
-        Common.Models.ApiParameter? boxSubTypeNameParam = this.StartData.SystemInfo.GetApiParameter("General.Board.BoxSubTypeName");
-        Common.Models.ApiParameter? boxProductIdParam = this.StartData.SystemInfo.GetApiParameter("General.Board.ProductIdBox");
+        ApiParameter? boxNameParam = this.StartData.SystemInfo.GetApiParameter("General.Board.BoxName");
+        ApiParameter? boxSubTypeNameParam = this.StartData.SystemInfo.GetApiParameter("General.Board.BoxSubTypeName");
+        ApiParameter? boxProductIdParam = this.StartData.SystemInfo.GetApiParameter("General.Board.ProductIdBox");
 
         this.BoxName = $"{boxNameParam?.Value}";
         this.BoxSubTypeName = $"{boxSubTypeNameParam?.Value}";
@@ -148,7 +148,7 @@ public class InterventionView : LocalizedComponentBase, IDisposable
         }
         catch (Exception)
         {
-            this.ErrorMessage = $"Start intervention failed";
+            this.ErrorMessage = "Start intervention failed";
             await this.ResetViews();
         }
 

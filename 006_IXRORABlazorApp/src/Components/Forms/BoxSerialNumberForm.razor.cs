@@ -68,7 +68,7 @@ namespace IXRORA.BlazorApp.Components.Forms
         /// A cancelled source cannot be reset, so CancelDiscovery replaces it rather than reusing
         /// it.
         /// </summary>
-        private CancellationTokenSource CancellationTokenSource = new System.Threading.CancellationTokenSource(DISCOVERY_TIMEOUT_MS);
+        private CancellationTokenSource CancellationTokenSource = new CancellationTokenSource(DISCOVERY_TIMEOUT_MS);
         private CancellationToken CancellationToken => CancellationTokenSource.Token;
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace IXRORA.BlazorApp.Components.Forms
         private async Task CancelDiscovery()
         {
             await CancellationTokenSource.CancelAsync();
-            CancellationTokenSource = new System.Threading.CancellationTokenSource(DISCOVERY_TIMEOUT_MS);
+            CancellationTokenSource = new CancellationTokenSource(DISCOVERY_TIMEOUT_MS);
         }
 
         /// <summary>

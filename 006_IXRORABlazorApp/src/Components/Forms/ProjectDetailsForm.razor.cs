@@ -372,7 +372,7 @@ public class ProjectDetailsForm : LocalizedComponentBase
         // The name check depends on FilteredCountries, which holds only the current search's
         // matches.
         return CountriesConfig.Countries.Any(c => c.Equals(projectCountry, StringComparison.OrdinalIgnoreCase)) ||
-               FilteredCountries.Any(c => (c.CountryName).Equals(projectCountry, StringComparison.OrdinalIgnoreCase));
+               FilteredCountries.Any(c => c.CountryName.Equals(projectCountry, StringComparison.OrdinalIgnoreCase));
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
