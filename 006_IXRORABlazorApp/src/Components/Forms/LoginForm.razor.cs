@@ -117,7 +117,7 @@ namespace IXRORA.BlazorApp.Components.Forms
         /// <summary>
         /// Releases the timer of the last source.
         /// </summary>
-        public void Dispose()
+        public new void Dispose()
         {
             _tokenSource.Dispose();
             base.Dispose();
