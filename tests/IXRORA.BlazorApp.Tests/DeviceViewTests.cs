@@ -283,10 +283,13 @@ public class DeviceViewTests : AppTestContext, IClassFixture<ViewUnit>
     {
         var cut = await OpenServicePage();
 
-        // The box is refreshed while node 2 loads, its card showing a spinner.
-        cut.FindAll(".nodeContent").Single(node => node.TextContent.Contains("(2)")).Click();
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<NodeInfoView>()), Wait);
-        await cut.InvokeAsync(() => cut.FindComponent<SystemView>().Find(".info-refresh").Click());
+        // The box is refreshed while node 2 loads: both clicks in one dispatch, so the refresh
+        // comes before node 2's first answer from the unit.
+        await cut.InvokeAsync(() =>
+        {
+            cut.FindAll(".nodeContent").Single(node => node.TextContent.Contains("(2)")).Click();
+            cut.FindComponent<SystemView>().Find(".info-refresh").Click();
+        });
 
         cut.WaitForAssertion(() => Assert.Contains("(2)", cut.Find("li:not([disabled]) > .nodeContent.selected").TextContent), Wait);
         cut.WaitForElement(".nodesettings-card", Wait);
